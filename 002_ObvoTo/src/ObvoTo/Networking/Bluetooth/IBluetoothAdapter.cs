@@ -19,6 +19,9 @@ namespace ObvoTo.Networking.Bluetooth
 		void StartDiscoverable ();
 		void StopDiscoverable ();
 		void StartConnectionAsServer ();
+		/// <summary>
+		/// deviceIndex counts devices from zero in the order the scan reported them.
+		/// </summary>
 		void StartConnectionAsClient (int deviceIndex);
 		void SendMessage (string msg);
 		void StopConnection ();
