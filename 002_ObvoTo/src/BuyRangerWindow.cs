@@ -1,6 +1,5 @@
 using ObvoTo.GoogleSDK;
 using ObvoTo.UI;
-using ObvoTo.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

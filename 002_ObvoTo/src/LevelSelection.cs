@@ -611,10 +611,10 @@ internal class LevelSelection : MonoBehaviour
             levelWindow.SetBestText("Best:");
         }
 
-        // Ranger change is locked only for the first five levels of stage A (selectedLevel 0 to
-        // 4). Training Ground and any negative selectedLevel always allow it.
+        // Ranger change is locked only for the first five levels of the Park stage (selectedLevel
+        // 0 to 4). Training Ground and any negative selectedLevel always allow it.
         levelWindow.AllowChangeRanger =
-            GameManager.TrainingGround || selectedStage != StageType.A || selectedLevel >= 5 || selectedLevel < 0;
+            GameManager.TrainingGround || selectedStage != StageType.Park || selectedLevel >= 5 || selectedLevel < 0;
         UIManager.ShowWindow(levelWindow);
     }
 

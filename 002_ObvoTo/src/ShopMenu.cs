@@ -190,8 +190,8 @@ public class ShopMenu : ORMenu {
     }
 
     ItemType GetItemType() {
-        ItemType itemType = currTab == 0 ? ItemType.Carrot : ItemType.Box;
-        // Relies on the ItemType enum order. Tab 0 button i maps to Carrot + i and tab 1 button i
+        ItemType itemType = currTab == 0 ? ItemType.Strawberry : ItemType.Box;
+        // Relies on the ItemType enum order. Tab 0 button i maps to Strawberry + i and tab 1 button i
         // maps to Box + i. For example, tab 1 with lastIdx 2 gives Box + 2.
         return itemType + lastIdx;
     }
@@ -441,10 +441,10 @@ public class ShopMenu : ORMenu {
     }
 
     Transform GetRewardTransform(ItemType type) {
-        // Only Carrot through YellowCandy have a slot in rewardTransforms. Each slot holds one
+        // Only Strawberry through YellowCandy have a slot in rewardTransforms. Each slot holds one
         // model per type, which is reused on later opens.
-        if (type >= ItemType.Carrot && type <= ItemType.YellowCandy) {
-            int rewardId = type - ItemType.Carrot;
+        if (type >= ItemType.Strawberry && type <= ItemType.YellowCandy) {
+            int rewardId = type - ItemType.Strawberry;
             Transform trans = rewardTransforms[rewardId];
 
             if (trans == null) {

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using ObvoTo.Networking.Bluetooth;
-using ObvoTo.Common;
-using ObvoTo.AudioPlayer;
 using ObvoTo;
 using System;
 using ObvoTo.GoogleSDK;

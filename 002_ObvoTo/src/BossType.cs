@@ -1,0 +1,6 @@
+/// <summary>
+/// Index into a stage's boss states.
+/// </summary>
+public enum BossType {
+	Normal,
+}

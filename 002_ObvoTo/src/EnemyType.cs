@@ -1,0 +1,42 @@
+/// <summary>
+/// Every enemy kind. The value indexes AlmanacMenu's names, so the order is the almanac's; level
+/// codes give enemies by number, pooled kinds stay below 34 and the stage bosses follow BossPark
+/// (Zack) in StageType order. 6 and 29 have no enemy class: BigJaw names 6 and CactusHard takes 29.
+/// </summary>
+public enum EnemyType {
+	Boredom1 = 0,
+	Boredom2 = 1,
+	Boredom3 = 2,
+	Boredom4 = 3,
+	BoredCat = 4,
+	BoredNeon = 5,
+	BigJaw = 6, EnemyEgg5 = 6,
+	BoredPorcupine = 7,
+	Cactus = 8,
+	BoredCactus = 9,
+	BoredAnemon = 10,
+	BoredFish = 11,
+	BoredClam = 12,
+	BoredLadybug = 13,
+	BoredBeetle = 14,
+	BoredHive = 15,
+	BoredBee = 16,
+	BoredRafflesia = 17,
+	BoredMatch = 18,
+	BoredCandle = 19,
+	BoredToaster = 20,
+	BoredIron = 21,
+	BoredPlug = 22,
+	BoredTrash = 23,
+	BossPark = 24, Zack = 24,
+	BossCanyon = 25,
+	BossDeepSea = 26,
+	BossJungle = 27,
+	BossLandfill = 28,
+	CactusHard = 29,
+	BoredCockatrice = 30,
+	BoredGold = 31,
+	BoredBlueShroom = 32,
+	BoredRedShroom = 33,
+	BoredomKing = 34,
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// The goal of the level being played.
+/// </summary>
+public enum GameMode {
+	ClearWave,
+	Kill,
+	Collecting,
+	Boss,
+	Tutorial,
+	Versus,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Destructible props.
+/// </summary>
+public enum PropType {
+	WoodenBox,
+	TrashContainer,
+}
