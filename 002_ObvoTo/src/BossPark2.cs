@@ -242,7 +242,7 @@ public class BossPark2 : EnemyBoss
 		isStunned = stun;
 	}
 
-	internal void DoStun(bool stun)
+	internal void DoStun(bool stun = true)
 	{
 		if (stun)
 		{

@@ -37,7 +37,7 @@ class CouponValidator : MonoBehaviour {
 
     public string CodeString {
         get {
-            return field.text;
+            return this.field.text;
         }
     }
 

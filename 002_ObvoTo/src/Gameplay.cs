@@ -428,7 +428,7 @@ abstract class Gameplay
 		return -1;
 	}
 
-	public int SpawnEnemyScatter(EnemyType t, Vector3 pos, bool vortex, bool forceJumpSpawn = false)
+	public int SpawnEnemyScatter(EnemyType t, Vector3 pos, bool vortex = true, bool forceJumpSpawn = false)
 	{
 		pos.x += Random.Range(-4f, 5f);
 		pos.z += Random.Range(-4f, 5f);
@@ -526,7 +526,7 @@ abstract class Gameplay
 
 	private LinkedList<SpawnEnemyInfo> spawnList = new LinkedList<SpawnEnemyInfo>();
 
-	protected int SpawnWaveEnemy(GameLevel.WaveEnemy[] wEnemies)
+	protected int SpawnWaveEnemy(params GameLevel.WaveEnemy[] wEnemies)
 	{
 		if (spawnList.Count > 0)
 		{
@@ -1159,7 +1159,7 @@ abstract class Gameplay
 		{
 			if (ownRanger)
 			{
-				Inventory inventory = Singleton<Inventory>.Instance;
+				Inventory inventory = Inventory.Instance;
 				// When the inventory refuses the item, it goes to storage instead.
 				if (!inventory.Add(itemType))
 				{

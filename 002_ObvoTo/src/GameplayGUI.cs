@@ -320,7 +320,7 @@ public class GameplayGUI : MonoBehaviour {
 					// The effect is found by offsetting FXItemHealth by the item's distance from
 					// HealthPotion, so both enums must list the item kinds in the same order. An
 					// item two after HealthPotion plays FXItemHealth + 2.
-					ParticleManager.Instance.PlayFX(ParticleManager.FXType.FXItemHealth + ((int)type - (int)ItemType.HealthPotion), ranger.transform, pos);
+					ParticleManager.Instance.PlayFX(ParticleManager.FXType.StrawberryFX + ((int)type - (int)ItemType.HealthPotion), ranger.transform, pos);
 				}
 			});
 

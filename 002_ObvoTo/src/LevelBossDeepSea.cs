@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-public class LevelBossDeepSea : BossMiniGame
+internal class LevelBossDeepSea : BossMiniGame
 {
 	private BossDeepSea2 boss;
     

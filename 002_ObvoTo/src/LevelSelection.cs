@@ -119,6 +119,10 @@ internal class LevelSelection : MonoBehaviour
         new int[][] {
             new int[] { 500, 300, 2000, 750, 1000 },
             new int[] { 500, 300, 2000, 750, 1000 }
+        },
+        new int[][] {
+            new int[] { 500, 300, 2000, 750, 1000 },
+            new int[] { 500, 300, 2000, 750, 1000 }
         }
     };
 

@@ -39,6 +39,8 @@ sealed class UIManager : MonoBehaviour {
     void Awake() {
         // Persists across scenes. OnLevelWasLoaded looks up the layers again for each scene.
         DontDestroyOnLoad(gameObject);
+        // The store screens find it with FindObjectOfType, so it lives on this persistent object.
+        gameObject.AddComponent<IAPProvider>();
 
         eventSystem = transform.Find("EventSystem").gameObject;
         // Runs the per-scene lookup and the immersive setup for the scene this object starts in.

@@ -57,7 +57,7 @@ internal class VersusGameplay : Gameplay
 
 		SpawnPlayers(opponentRanger);
 
-		btManager = FindObjectOfType<BluetoothManager>();
+		btManager = GameObject.FindObjectOfType<BluetoothManager>();
 		// Incoming Bluetooth messages are sent to OnConnectionMessage by the game manager object's
 		// name.
 		btManager.SetCallbackName(gameManager.name, "OnConnectionMessage");
@@ -886,7 +886,7 @@ internal class VersusGameplay : Gameplay
 					Vector3 hoverPos = new Vector3(0f, 5f, 0f);
 					// The effect is chosen by the item's offset from RANGER_1 counted from
 					// Item_HP, so the FXType order has to follow the ItemType order.
-					Singleton<ParticleManager>.Instance.PlayFX(ParticleManager.FXType.Item_HP + ((int)typeItem - (int)ItemType.RANGER_1), opponent.transform, hoverPos);
+					Singleton<ParticleManager>.Instance.PlayFX(ParticleManager.FXType.StrawberryFX + ((int)typeItem - (int)ItemType.RANGER_1), opponent.transform, hoverPos);
 				}
 				break;
 			}

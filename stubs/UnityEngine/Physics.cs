@@ -24,10 +24,15 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public Vector3 velocity { get; private set; }
 
-        /// Moves by the whole motion (no obstacles).
+        public bool isGrounded { get; private set; }
+
+        /// Moves by the whole motion; no obstacles but the ground, a flat plane at y = 0.
         public CollisionFlags Move(Vector3 motion)
         {
-            transform.position = transform.position + motion;
+            Vector3 p = transform.position + motion;
+            isGrounded = p.y <= 0f && motion.y <= 0f;
+            if (isGrounded) p.y = 0f;
+            transform.position = p;
             velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
             return CollisionFlags.None;
         }

@@ -45,6 +45,12 @@ namespace UnityEngine
         }
         public static void SetInt(string key, int value) { Values[key] = value.ToString(); }
 
+        public static string GetString(string key, string defaultValue)
+        {
+            return Values.TryGetValue(key, out string v) ? v : defaultValue;
+        }
+        public static void SetString(string key, string value) { Values[key] = value; }
+
         public static void Save()
         {
             string path = FilePath;

@@ -70,7 +70,7 @@ namespace UnityEngine
         public Vector3 eulerAngles { get { return ToEuler(rotation); } set { rotation = Quaternion.Euler(value.x, value.y, value.z); } }
         public Vector3 localEulerAngles { get { return ToEuler(localRot); } set { localRot = Quaternion.Euler(value.x, value.y, value.z); } }
         public Vector3 forward { get { return Rotate(rotation, new Vector3(0, 0, 1)); } set { rotation = Quaternion.LookRotation(value); } }
-        public Vector3 right { get { return Rotate(rotation, new Vector3(1, 0, 0)); } }
+        public Vector3 right { get { return Rotate(rotation, new Vector3(1, 0, 0)); } set { forward = Vector3.Cross(value, Vector3.up); } }
         public Vector3 InverseTransformDirection(Vector3 direction) { return Rotate(Inverse(rotation), direction); }
         public void Rotate(Vector3 eulerAngles) { localRot = Multiply(localRot, Quaternion.Euler(eulerAngles.x, eulerAngles.y, eulerAngles.z)); }
 
