@@ -103,6 +103,7 @@ namespace UnityEngine
             Time.time = 0; Time.realtimeSinceStartup = 0; Time.timeScale = 1;
             Application.loadedLevel = 0;
             PlayerPrefs.Forget();
+            Resources.assets.Clear();
         }
     }
 }

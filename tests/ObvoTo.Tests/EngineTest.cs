@@ -18,6 +18,20 @@ public abstract class EngineTest : IDisposable
         EngineLoop.Reset();
     }
 
+    /// <summary>
+    /// Puts a bare prefab at a Resources path, held under an inactive object so that, like an asset,
+    /// it gets no messages and no Find reaches it; Instantiate makes live copies.
+    /// </summary>
+    protected static GameObject Prefab(string path, string name = null)
+    {
+        var holder = new GameObject("Assets");
+        holder.SetActive(false);
+        var prefab = new GameObject(name ?? path.Substring(path.LastIndexOf('/') + 1));
+        prefab.transform.SetParent(holder.transform, false);
+        Resources.assets[path] = prefab;
+        return prefab;
+    }
+
     /// <summary>Restarts the app: what was saved stays, everything else is gone.</summary>
     protected static void Restart() { EngineLoop.Reset(); }
 
