@@ -13,6 +13,7 @@ namespace Stubs.Android
             AndroidJavaObject.Register("com.unity3d.player.UnityPlayer", args => UnityPlayer.Instance);
             AndroidJavaObject.Register("android.view.View", args => new View());
             AndroidJavaObject.Register("com.belralin.UnityEnergyApp", args => UnityEnergyApp.Instance);
+            AndroidJavaObject.Register("com.belralin.android.BluetoothHelper", args => new BluetoothHelper());
         }
     }
 }

@@ -50,6 +50,9 @@ namespace UnityEngine
             foreach (Object o in toDestroy.ToArray()) Object.DestroyImmediate(o);
             toDestroy.Clear();
             if (levelToLoad != null) LoadScene();
+            // Frames here take no real time; while a download or a request is under way, they wait a
+            // little for it, as a player's frames would.
+            if (coroutines.Any(c => c.WaitsForIO)) System.Threading.Thread.Sleep(1);
         }
 
         static void Send(string message)

@@ -97,6 +97,7 @@ namespace UnityEngine
         int steppedFrame = -1;
 
         internal bool WaitsForFixedUpdate { get { return wait is WaitForFixedUpdate; } }
+        internal bool WaitsForIO { get { return !done && wait is IPendingYield p && !p.isDone; } }
         internal bool Ready
         {
             get
