@@ -219,6 +219,8 @@ public abstract class OwnRanger : GameEntity, ISpeaker {
 		status = normalStatus;
 
 		base.Awake();
+		// Before the game manager is known: the HUD builds its panels in its Start, and reads the icon there.
+		ChangeExpression(Expression.Normal, true);
 
 		gameManager = GameManager.Instance;
 		gCamera = gameManager.MainCamera;
@@ -246,8 +248,6 @@ public abstract class OwnRanger : GameEntity, ISpeaker {
 		// Inert until the controller starts (OnStart) and changes to idle.
 		stateMachine = new StateMachine<OwnRanger>(this, RangerBusyState.Instance);
 		Controller = IsMyRanger ? (RangerController)new RangerControllerManual(this) : new RangerControllerOpponent(this);
-
-		ChangeExpression(Expression.Normal, true);
 	}
 
 	/// <summary>

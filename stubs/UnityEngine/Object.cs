@@ -52,6 +52,9 @@ namespace UnityEngine
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(comp) is Object v && map.TryGetValue(v, out Object nv))
                             f.SetValue(comp, nv);
+                        // Listeners added at run time are not copied, as in Unity: each clone gets its own event.
+                        else if (f.GetValue(comp) is Events.UnityEventBase e)
+                            f.SetValue(comp, Activator.CreateInstance(e.GetType(), true));
             }
             root.Wake();
             return root;

@@ -20,12 +20,13 @@ public abstract class EngineTest : IDisposable
 
     /// <summary>
     /// Puts a bare prefab at a Resources path, held under an inactive object so that, like an asset,
-    /// it gets no messages and no Find reaches it; Instantiate makes live copies.
+    /// it gets no messages, no Find reaches it and no scene load unloads it; Instantiate makes live copies.
     /// </summary>
     protected static GameObject Prefab(string path, string name = null)
     {
         var holder = new GameObject("Assets");
         holder.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(holder);
         var prefab = new GameObject(name ?? path.Substring(path.LastIndexOf('/') + 1));
         prefab.transform.SetParent(holder.transform, false);
         Resources.assets[path] = prefab;
