@@ -35,9 +35,12 @@ static class Program
     static void CreateStartScene()
     {
         new GameObject("UIHelper").AddComponent<UIHelper>();
-        Bare<Transform>("EventSystem", Bare<Transform>("UIManager", null)).parent.gameObject.AddComponent<UIManager>();
+        // LoadingGate lives under the persistent UIManager, so its load outlives the scene it leaves.
+        Transform ui = Bare<Transform>("UIManager", null);
+        Bare<Transform>("EventSystem", ui);
+        ui.gameObject.AddComponent<UIManager>();
         new GameObject("SoundManager").AddComponent<SoundManager>();
-        var gate = Bare<Image>("LoadingGate", null);
+        var gate = Bare<Image>("LoadingGate", ui);
         // The gate starts open: its halves are hidden until a load closes it.
         Bare<HorizontalAnimator>("GateLeft", gate).gameObject.SetActive(false);
         Bare<HorizontalAnimator>("GateRight", gate).gameObject.SetActive(false);

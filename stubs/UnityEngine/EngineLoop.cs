@@ -100,7 +100,8 @@ namespace UnityEngine
         /// <summary>Destroys every object and starts the engine afresh, as a restart of the app does.</summary>
         public static void Reset()
         {
-            foreach (GameObject g in GameObject.AllLive) g.DestroyNow();
+            // Again while an OnDestroy made new objects (a singleton asked for after it was destroyed).
+            for (int pass = 0; pass < 3; pass++) foreach (GameObject g in GameObject.AllLive) g.DestroyNow();
             behaviours.Clear(); coroutines.Clear(); toDestroy.Clear(); errors.Clear();
             levelToLoad = null; levelNameToLoad = null; quit = false; frameCount = 0;
             Time.time = 0; Time.realtimeSinceStartup = 0; Time.timeScale = 1;

@@ -1,0 +1,160 @@
+using System.Linq;
+using System.Reflection;
+using Billing;
+using ObvoTo.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Buying crystals from the store (J21) and renting a ranger with crystals when the store can't sell it (J15).
+/// </summary>
+public class StoreTests : EngineTest
+{
+    /// <summary>Adds bare children at the paths, each with the component its name asks for.</summary>
+    static GameObject Kids(GameObject root, params string[] paths)
+    {
+        foreach (string path in paths)
+        {
+            Transform t = root.transform;
+            foreach (string n in path.Split('/'))
+            {
+                Transform c = t.Find(n);
+                if (c == null) { c = new GameObject(n).transform; c.SetParent(t, false); }
+                t = c;
+            }
+            if (path.EndsWith("Text") || path.EndsWith("Label")) t.gameObject.AddComponent<Text>();
+            else if (path.EndsWith("Button")) t.gameObject.AddComponent<Button>();
+            else if (path.EndsWith("Image") || path.EndsWith("Icon")) t.gameObject.AddComponent<Image>();
+        }
+        return root;
+    }
+
+    static GameObject Window<T>(string name, params string[] kids) where T : Component
+    {
+        GameObject w = Kids(Prefab("Prefabs/uGUI/Window/" + name), kids.Concat(new[] { "Content", "TitleText", "CloseButton" }).ToArray());
+        w.AddComponent<T>();
+        return w;
+    }
+
+    /// <summary>The persistent UIManager with its EventSystem, a UIHelper, and the popup prefabs.</summary>
+    static void Ui()
+    {
+        Kids(new GameObject("UIManager"), "EventSystem").AddComponent<UIManager>();
+        new GameObject("UIHelper").AddComponent<UIHelper>();
+        Prefab("Prefabs/uGUI/Window/PopupLayer");
+        Prefab("Prefabs/uGUI/Window/WindowLayer");
+        Window<ORMessageWindow>("MessageWindow", "Content/MessageText");
+    }
+
+    static CrystalCoinPanel CoinPanel(GameObject go)
+    {
+        Kids(go, "CrystalLabel/Text", "CoinLabel/Text", "BuyCrystalButton", "BuyCoinButton").AddComponent<HorizontalAnimator>();
+        return go.AddComponent<CrystalCoinPanel>();
+    }
+
+    static string Message() { return Object.FindObjectOfType<MessageWindow>().GetContent<Text>("MessageText").text; }
+
+    static void Click(Component c, string path) { c.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
+
+    /// <summary>Only a test sets the store to paid; every test ends unpaid.</summary>
+    public override void Dispose()
+    {
+        BillingStore.Paid = false;
+        base.Dispose();
+    }
+
+    [Fact]
+    public void BuyingCrystalsCreditsAPaidAnswerOnceAndAnUnpaidOneNothing()
+    {
+        Ui();
+        Window<BuyCrystalWindow>("BuyCrystalWindow", Enumerable.Range(0, 4).SelectMany(i =>
+            new[] { "NameText", "DescText", "PriceText", "BuyButton" }.Select(k => "Content/ScrollRect/Content/Row" + i + "/" + k)).ToArray());
+        // As the shop scene holds it.
+        CrystalCoinPanel panel = CoinPanel(new GameObject("CrystalCoinPanel"));
+        panel.Show();
+        Click(panel, "BuyCrystalButton");
+        var window = Object.FindObjectOfType<BuyCrystalWindow>();
+        Click(window, "Content/ScrollRect/Content/Row0/BuyButton");
+        EngineLoop.Run(5);
+        Assert.Equal("Purchase Failed.", Message());
+        Assert.Equal(0, PersonalManager.Instance.Crystals);
+
+        BillingStore.Paid = true;
+        Click(Object.FindObjectOfType<ORMessageWindow>(), "CloseButton");
+        EngineLoop.Run(10);
+        Assert.True(window.IsVisible, "the buy window reopens after the message");
+        Click(window, "Content/ScrollRect/Content/Row0/BuyButton");
+        EngineLoop.Run(10);
+        Assert.Equal("Purchase Success.", Message());
+        Assert.Equal(500, PersonalManager.Instance.Crystals);
+        Restart();
+        Assert.Equal(500, PersonalManager.Instance.Crystals);
+        Assert.Empty(EngineLoop.errors);
+    }
+
+    /// <summary>A scene's serialized reference, which only the scene file sets.</summary>
+    static void Serialized(object o, string field, object value)
+    {
+        o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+    }
+
+    [Fact]
+    public void RentingARangerTheStoreCantSellChargesItsCrystalsAtGo()
+    {
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        Ui();
+        CoinPanel(Prefab("Prefabs/uGUI/CrystalCoinPanel"));
+        PersonalManager pm = PersonalManager.Instance;
+        pm.FinishBoss(StageType.Park, true, 3, 0);
+        pm.AddCrystal(600);
+        Window<LevelWindow>("LevelWindow", "Content/MissionPanel/MissionText", "Content/RecordPanel/ScoreText", "Content/RecordPanel/Label",
+            "Content/RangerPanel/NameImage", "Content/RangerPanel/LevelText", "Content/RangerPanel/ChangeButton/LockImage",
+            "Content/RangerPanel/ChangeButton", "Content/GoButton", "Content/InventoryPanel");
+        Kids(Prefab("Prefabs/uGUI/Button/MenuInventoryButton"), "DefaultIcon", "Icon", "CountPanel/CountText").AddComponent<Button>();
+        Prefab("Prefabs/uGUI/Button/AddInventoryButton").AddComponent<Button>();
+        foreach (RangerType r in System.Enum.GetValues(typeof(RangerType))) Prefab("Prefabs/Plain" + r);
+        Window<ChangeRangerWindow>("ChangeRangerWindow", Enumerable.Range(0, 4).SelectMany(i => new[] { "NameImage", "LevelText",
+            "InfoPanel/InfoText", "InfoPanel/CrystalIcon", "SelectButton" }.Select(k => "Content/Item" + i + "/" + k)).ToArray());
+        Window<BuyRangerWindow>("BuyRangerWindow", "Content/OfferText", "Content/UnlockRangerText", "Content/UnlockAllText",
+            "Content/BuyRangerButton", "Content/BuyAllButton", "Content/UseCrystalButton");
+        Window<RangerChangedWindow>("RangerChangedWindow", "Content/ChangedText", "Content/SpendPanel/Panel/CrystalText", "Content/OKButton");
+        var levelButton = Kids(Prefab("Level/LevelButton"), "Text", "StarPanel").AddComponent<LevelButton>();
+        var grid = Prefab("Level/GridPanel").AddComponent<GridPanel>();
+        grid.gameObject.AddComponent<HorizontalAnimator>();
+        Serialized(grid, "buttonPrefab", levelButton);
+        var selection = new GameObject("Content");
+        selection.transform.SetParent(new GameObject("LevelSelection").transform, false);
+        var levels = selection.AddComponent<LevelSelection>();
+        Serialized(levels, "gridPanelPrefab", grid);
+        Serialized(levels, "buttonCount", 8);
+
+        levels.UpdatePanel(StageType.Canyon);
+        EngineLoop.Run(5);
+        levels.GetComponentInChildren<LevelButton>().GetComponent<Button>().onClick.Invoke();
+        var levelWindow = Object.FindObjectOfType<LevelWindow>();
+        Click(levelWindow, "Content/RangerPanel/ChangeButton");
+        EngineLoop.Run(5);
+        // Canyon level 1 defaults to Towa, so the first listed ranger is Tako, rented for 500 there.
+        Click(Object.FindObjectOfType<ChangeRangerWindow>(), "Content/Item0/SelectButton");
+        var offer = Object.FindObjectOfType<BuyRangerWindow>();
+        Click(offer, "Content/BuyRangerButton");
+        Assert.Equal("Purchase Failed.\nPlease try again later.", Message());
+        Click(Object.FindObjectOfType<ORMessageWindow>(), "CloseButton");
+        EngineLoop.Run(10);
+        Click(offer, "Content/UseCrystalButton");
+        var changed = Object.FindObjectOfType<RangerChangedWindow>();
+        Assert.Equal("500", changed.transform.Find("Content/SpendPanel/Panel/CrystalText").GetComponent<Text>().text);
+        Assert.Equal(600, pm.Crystals);
+
+        Click(changed, "Content/OKButton");
+        EngineLoop.Run(20);
+        Assert.True(levelWindow.IsVisible, "closing the change reopens the level window");
+        Click(levelWindow, "Content/GoButton");
+        Assert.Equal(100, pm.Crystals);
+        Assert.Equal(4, pm.Energy);
+        Assert.False(pm.IsRangerUnlocked(RangerType.Tako));
+        Assert.Equal(1, pm.UseRangerCrystalCount);
+        Assert.Empty(EngineLoop.errors);
+    }
+}
