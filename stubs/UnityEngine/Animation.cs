@@ -1,11 +1,12 @@
-// Stand-in for the Unity engine: legacy Animation; clips have length 0 and nothing plays.
+// Stand-in for the Unity engine: legacy Animation; nothing plays, and a clip is 0 s long unless a test gives it
+// the length its asset has.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class AnimationState
     {
-        public float length => 0f;
+        public float length { get; internal set; }
         public float time { get; set; }
         public float speed { get; set; } = 1f;
     }
