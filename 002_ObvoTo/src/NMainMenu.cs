@@ -498,7 +498,8 @@ public class NMainMenu : ORMenu
 	}
 
     /// <summary>
-    /// In battle lab this opens the Bluetooth host/join windows instead of loading a level.
+    /// In battle lab this opens the Bluetooth host/join windows, made once, for the ranger chosen this time
+    /// instead of loading a level.
     /// </summary>
     private void OnLevelGo(RangerType selectedRanger)
     {
@@ -513,8 +514,8 @@ public class NMainMenu : ORMenu
                 content.FindChild("ServerButton").GetComponent<Button>().onClick.AddListener(() => chooseServer());
                 content.FindChild("ClientButton").GetComponent<Button>().onClick.AddListener(() => chooseClient());
                 UIManager.RegisterWindow(bluetoothWindow);
-                versusMenu.MyRanger = selectedRanger;
             }
+            versusMenu.MyRanger = selectedRanger;
 
             if (friendListWindow == null)
             {

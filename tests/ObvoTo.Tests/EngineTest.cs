@@ -16,6 +16,8 @@ public abstract class EngineTest : IDisposable
     {
         Environment.SetEnvironmentVariable("OBVOTO_PREFS", prefsFolder);
         EngineLoop.Reset();
+        // A game static a fresh start has at its default, which a test that stops mid-flow leaves set.
+        ChangeRangerWindow.ResetCrystalCost();
     }
 
     /// <summary>

@@ -45,7 +45,6 @@ public class MenuTests : EngineTest
     {
         PersonalManager pm = PersonalManager.Instance;
         while (pm.Energy > 0) pm.UseEnergy();
-        ChangeRangerWindow.ResetCrystalCost(); // no rent pending, as after a restart
         string loaded = null;
         EngineLoop.sceneLoading = (index, name) => loaded = name;
         GameObject window = OpenLevel();

@@ -1,0 +1,350 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using ObvoTo.Networking.Bluetooth;
+using ObvoTo.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Battle Lab (J8, J9): the main menu's Battle Lab hosts the versus through the game's VersusMenu and
+/// BluetoothManager; the test plays the other phone over the Bluetooth stand-in's loopback socket.
+/// </summary>
+public class VersusTests : EngineTest
+{
+    readonly string btFolder = Path.Combine(Path.GetTempPath(), "obvoto-tests", "bt" + Guid.NewGuid().ToString("N"));
+    string loaded;
+    NMainMenu menu;
+    TcpClient peer;
+    StreamReader fromGame;
+    StreamWriter toGame;
+
+    /// <summary>Makes the missing objects of the path, bare (a Button, Text or Image by its name), and adds the
+    /// given components to the last.</summary>
+    static GameObject Bare(GameObject root, string path, params Type[] components)
+    {
+        Transform t = root.transform;
+        foreach (string name in path.Split('/'))
+        {
+            Transform c = t.Find(name);
+            if (c == null)
+            {
+                var o = new GameObject(name);
+                if (name.EndsWith("Button")) o.AddComponent<Button>();
+                else if (name.EndsWith("Text") || name == "Value" || name == "Keterangan" || name == "Label") o.AddComponent<Text>();
+                else if (name.EndsWith("Icon") || name.EndsWith("Image")) o.AddComponent<Image>();
+                c = o.transform;
+                c.SetParent(t, false);
+            }
+            t = c;
+        }
+        foreach (Type type in components) t.gameObject.AddComponent(type);
+        return t.gameObject;
+    }
+
+    /// <summary>A window prefab: TitleText, CloseButton and Content with the given children.</summary>
+    static GameObject Window<T>(string name, params string[] content) where T : ORWindow
+    {
+        GameObject w = Prefab("Prefabs/uGUI/Window/" + name);
+        Bare(w, "TitleText");
+        Bare(w, "CloseButton");
+        foreach (string c in content) Bare(w, "Content/" + c);
+        w.AddComponent<T>();
+        return w;
+    }
+
+    /// <summary>Gift boxes, each a Button with an Icon and a Text.</summary>
+    static void Boxes(GameObject window, string group, int count)
+    {
+        for (int i = 0; i < count; i++)
+            foreach (string part in new[] { "/Icon", "/Text" }) Bare(window, "Content/" + group + "/Box" + i + "Button" + part);
+    }
+
+    /// <summary>The MainMenu scene, bare, with the persistent managers, the loading gate and the prefabs the Battle
+    /// Lab and gift windows load; runs until the menu has entered.</summary>
+    void MainMenu()
+    {
+        LoadingGate.waitGate = false; // a static: no load is under way in a fresh app
+        EngineLoop.sceneLoading = (index, name) => loaded = name;
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        Window<ORMessageWindow>("MessageWindow", "MessageText");
+        Window<ORWindow>("ChallengeWindow", "MessageText", "YesButton", "CancelButton");
+        Window<ORWindow>("BluetoothWindow", "ServerButton", "ClientButton");
+        Window<ORWindow>("FriendsListWindow", "ScrollRect/Content");
+        Window<LevelWindow>("LevelWindow", "MissionPanel/MissionText", "RecordPanel/ScoreText", "RecordPanel/Label", "RangerPanel/NameImage",
+            "RangerPanel/LevelText", "RangerPanel/ChangeButton/LockImage", "GoButton", "InventoryPanel");
+        GameObject slot = Prefab("Prefabs/uGUI/Button/MenuInventoryButton");
+        slot.AddComponent<Button>();
+        foreach (string part in new[] { "DefaultIcon", "Icon", "CountPanel/CountText" }) Bare(slot, part);
+        Prefab("Prefabs/uGUI/Button/AddInventoryButton").AddComponent<Button>();
+        foreach (RangerType r in Enum.GetValues(typeof(RangerType))) Prefab("Prefabs/Plain" + r);
+        Bare(Prefab("Prefabs/RoomTako"), "FaceTako", typeof(MeshRenderer)).transform.parent.gameObject.AddComponent<CharacterController>().gameObject.AddComponent<Animation>();
+        GameObject gifts = Window<DailyGiftWindow>("DailyGiftWindow", "ClaimButton", "RewardButton/Overlay");
+        Boxes(gifts, "NormalGift", 20);
+        Boxes(gifts, "SpecialGift", 4);
+        GameObject win = Window<ORWindow>("BluetoothWinWindow", "Keterangan");
+        Boxes(win, "NormalGift", 8);
+        Boxes(win, "SpecialGift", 2);
+
+        new GameObject("WindowLayer") { tag = "WindowLayer" };
+        new GameObject("PopupLayer") { tag = "Popup" };
+        var ui = Bare(new GameObject("UIManager"), "EventSystem").transform.parent.gameObject;
+        ui.AddComponent<UIManager>();
+        foreach (string part in new[] { "GateLeft", "GateRight" }) Bare(ui, "LoadingGate/" + part, typeof(HorizontalAnimator)).SetActive(false);
+        Bare(ui, "LoadingGate/MonitorPanel/TitleText");
+        Bare(ui, "LoadingGate/MonitorPanel/ContentText");
+        Bare(ui, "LoadingGate/MonitorPanel/TaptoContinue");
+        Bare(ui, "LoadingGate/MonitorPanel", typeof(VerticalAnimator));
+        Bare(ui, "LoadingGate", typeof(Image), typeof(LoadingGate));
+        new GameObject("UIHelper").AddComponent<UIHelper>();
+        new GameObject("SoundManager").AddComponent<SoundManager>();
+        new GameObject("BluetoothManager").AddComponent<BluetoothManager>();
+
+        var scene = new GameObject("Menu") { tag = "Menu" };
+        Bare(scene, "TitlePanel/Text");
+        Bare(scene, "TitlePanel", typeof(TitlePanel));
+        for (int i = 0; i < 4; i++)
+        {
+            foreach (string part in new[] { "Score/Value", "Level/Value", "Stars/Value", "Progress/Value", "Completed" })
+                Bare(scene, "StageSelection/StageView/Content/Stage" + i + "/" + part);
+            Bare(scene, "StageSelection/StageView/Content/Stage" + i, typeof(StagePanel));
+        }
+        Bare(scene, "StageSelection/StageView", typeof(ScrollRect), typeof(StageView));
+        foreach (string b in new[] { "Squad", "Shop", "Achievement", "Almanac", "Gift" })
+            Bare(scene, "StageSelection/NavigationPanel/ButtonPanel/" + b + "Button/Overlay");
+        Bare(scene, "StageSelection/NavigationPanel/ButtonPanel", typeof(HorizontalAnimator));
+        Bare(scene, "StageSelection/NavigationPanel", typeof(NavigationPanel));
+        Bare(scene, "LevelSelection/Content", typeof(LevelSelection));
+        Bare(scene, "BottomLeftPanel/Settings/SettingsButton");
+        Bare(scene, "BottomLeftPanel/Settings/CloseButton");
+        Bare(scene, "BottomLeftPanel/Settings", typeof(HorizontalAnimator));
+        Bare(scene, "BottomLeftPanel/BackButton", typeof(HorizontalAnimator));
+        Bare(scene, "BottomLeftPanel", typeof(HorizontalAnimator));
+        var room = new GameObject("RangerBase") { tag = "SpecialLevel" };
+        Bare(room, "Beacon").transform.position = new Vector3(0, 0, 4);
+        Bare(room, "TakoRoom/Hatch", typeof(Animation));
+        room.AddComponent<RangerBaseRoom>();
+        scene.AddComponent<VersusMenu>();
+        scene.AddComponent<GraphicRaycaster>();
+        menu = scene.AddComponent<NMainMenu>();
+        EngineLoop.Run(90);
+    }
+
+    /// <summary>The prefabs the VersusLevel's GameManager loads: the HUD, the pause window and the ranger both players
+    /// chose (Tako).</summary>
+    static void VersusLevelAssets()
+    {
+        GameObject gui = Prefab("Prefabs/uGUI/GameplayGUI");
+        gui.tag = "GameplayGUI";
+        foreach (string c in new[] { "JumpButton", "DashButton", "PauseButton", "BottomRightPanel/SwapWeaponButton", "HenshinButton/Icon" }) Bare(gui, "Control/" + c);
+        foreach (string c in new[] { "AttackButton", "DefendButton" }) Bare(gui, "Control/" + c, typeof(RepeatButton));
+        Bare(gui, "Control/GunJoystick", typeof(Image), typeof(Joystick), typeof(RepeatAdapter));
+        Bare(gui, "Control/MoveJoystick", typeof(Joystick)).tag = "GameController";
+        GameObject aim = Bare(gui, "Control/BottomRightPanel/AutoAimButton", typeof(Image));
+        aim.GetComponent<Button>().image = aim.GetComponent<Image>();
+        foreach (string c in new[] { "AmmoPanel/AmmoText", "ComboText", "MissionPanel/Text", "StatusPanel/StatusBar/LevelText", "StatusPanel/StatusBar/AvatarIcon", "StatusPanel/StatusBar/Dying2Icon" }) Bare(gui, "HUD/" + c);
+        foreach (string c in new[] { "ExpBar", "StatusBar/HealthBar", "StatusBar/SpecialBar", "StatusBar/BackHealthBar" }) Bare(gui, "HUD/StatusPanel/" + c, typeof(Image));
+        Bare(gui, "HUD/StatusPanel", typeof(RangerStatusPanel));
+        Bare(gui, "HUD/MissionPanel", typeof(MissionPanel));
+        foreach (string c in new[] { "Control", "HUD", "TrackGUI" }) Bare(gui, c, typeof(Canvas));
+        Bare(gui, "DamageGUI", typeof(DamageGUI));
+        gui.AddComponent<GameplayGUI>();
+        Prefab("Prefabs/uGUI/InventoryPanel");
+        GameObject slot = Prefab("Prefabs/uGUI/Button/InventoryButton");
+        slot.AddComponent<Button>();
+        slot.AddComponent<ButtonSFX>();
+        foreach (string c in new[] { "Icon", "CountText" }) Bare(slot, c);
+        Window<ORWindow>("PauseWindow", "ResumeButton", "BackButton");
+        Window<ORWindow>("BluetoothLoseWindow", "OKButton");
+        Prefab("Prefabs/Particle/DashFX").AddComponent<ParticleSystem>();
+
+        GameObject tako = Prefab("Prefabs/Character/Tako");
+        Bare(tako, "Normal", typeof(Animation));
+        Bare(tako, "Super", typeof(Animation));
+        foreach (string c in new[] { "Body1/SholdR/ArmR/HandR", "Body1/SholdL/ArmL/HandL", "Body1/Neck/Head", "Body3/LegR1/LegR2", "Body3/LegL1/LegL2" })
+            Bare(tako, "Normal/ArmaTako/Base/Body2/" + c, typeof(BoxCollider));
+        foreach (string c in new[] { "WeaponL", "WeaponR" })
+        {
+            Bare(tako, "Super/ArmaOwnBlue/Base/" + c + "/WeaponBlue/Trail", typeof(WeaponTrail));
+            Bare(tako, "Super/ArmaOwnBlue/Base/" + c + "/WeaponBlue", typeof(BoxCollider), typeof(ObjectSpinner));
+        }
+        foreach (Type t in new[] { typeof(CharacterController), typeof(CapsuleCollider), typeof(RangerDamageable), typeof(RangerTako) }) tako.AddComponent(t);
+    }
+
+    /// <summary>The VersusLevel scene's own objects, bare.</summary>
+    static void VersusLevel()
+    {
+        new GameObject("WindowLayer") { tag = "WindowLayer" };
+        new GameObject("PopupLayer") { tag = "Popup" };
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+        cam.AddComponent<Camera>();
+        Bare(cam, "Spotlight");
+        cam.AddComponent<CameraControl>();
+        new GameObject("Light") { tag = "Directional" }.AddComponent<Light>();
+        new GameObject("Rangers") { tag = "Controller" };
+        new GameObject("Enemies") { tag = "EnemyManager" };
+        var spawn = new GameObject("RangerSpawn") { tag = "RangerSpawn" };
+        Bare(spawn, "P1");
+        Bare(spawn, "P2").transform.position = new Vector3(0, 0, 10);
+        new GameObject("GameManager").AddComponent<GameManager>();
+    }
+
+    static Transform Content(string window, string path)
+    {
+        return GameObject.Find(window + "(Clone)").transform.Find("Content/" + path);
+    }
+
+    static void Click(string window, string button)
+    {
+        Content(window, button).GetComponent<Button>().onClick.Invoke();
+    }
+
+    /// <summary>Battle Lab, Go, Server: the game goes discoverable and the peer connects to the advertised port.</summary>
+    void Host()
+    {
+        Environment.SetEnvironmentVariable("OBVOTO_BT_DIR", btFolder);
+        MainMenu();
+        menu.ToBattleLab();
+        Click("LevelWindow", "GoButton");
+        Click("BluetoothWindow", "ServerButton");
+        string[] adverts = Directory.GetFiles(btFolder, "*.bt");
+        Assert.Single(adverts);
+        peer = new TcpClient("127.0.0.1", int.Parse(File.ReadAllLines(adverts[0])[1]));
+        fromGame = new StreamReader(peer.GetStream());
+        toGame = new StreamWriter(peer.GetStream()) { NewLine = "\n", AutoFlush = true };
+    }
+
+    /// <summary>Runs frames, in real time as the socket's threads need, until the condition holds.</summary>
+    static void RunUntil(Func<bool> done)
+    {
+        DateTime deadline = DateTime.Now.AddSeconds(10);
+        EngineLoop.Run(100000, () => { Thread.Sleep(2); return done() || DateTime.Now > deadline; });
+    }
+
+    string Receive()
+    {
+        Task<string> line = fromGame.ReadLineAsync();
+        RunUntil(() => line.IsCompleted);
+        return line.IsCompleted ? line.Result : "(nothing)";
+    }
+
+    static string Message()
+    {
+        return GameObject.Find("MessageWindow(Clone)").transform.Find("Content/MessageText").GetComponent<Text>().text;
+    }
+
+    /// <summary>Battle Lab host and peer: role, ranger data both ways, ready and the gates, into the VersusLevel until it
+    /// starts; returns the peer's ranger there.</summary>
+    Transform Fight()
+    {
+        Host();
+        Assert.Equal("1", Receive());
+        toGame.WriteLine("2#" + (int)RangerType.Tako + "#7#3#2#1#1");
+        RunUntil(() => GameObject.Find("ChallengeWindow(Clone)") != null);
+        Assert.Equal("Do you want to fight against Tako Lv. 7", Content("ChallengeWindow", "MessageText").GetComponent<Text>().text);
+        Assert.Equal(GunType.Gun2, GameManager.OpponentRangerGun);
+
+        Click("ChallengeWindow", "YesButton");
+        Assert.StartsWith("2#" + (int)RangerType.Tako + "#1#0#0#0#", Receive());
+        toGame.WriteLine("ready");
+        Assert.Equal("ready", Receive());
+        Assert.Equal("open gate|" + SystemInfo.deviceUniqueIdentifier, Receive());
+        VersusLevelAssets();
+        EngineLoop.sceneLoading = (index, name) => { if ((loaded = name) == "VersusLevel") VersusLevel(); };
+        toGame.WriteLine("open gate|peer-1");
+        RunUntil(() => loaded != null);
+        Assert.Equal("VersusLevel", loaded);
+        Assert.True(GameManager.Versus && GameManager.IsServer && GameManager.IsPlayer1);
+        Assert.Equal(1, PersonalManager.Instance.TotBattleBluetooth);
+        Assert.Empty(EngineLoop.errors);
+        RunUntil(() => Time.timeScale > 0 && GameManager.Instance.enabled && GameManager.Instance.Character.enabled);
+        return Array.Find(GameObject.Find("Rangers").GetComponentsInChildren<OwnRanger>(false), r => r != GameManager.Instance.Character).transform;
+    }
+
+    [Fact]
+    public void BattleLabHostAndPeerHandshakeFightAndThePeersFallIsAWinOverANewFriend()
+    {
+        Transform opponent = Fight();
+        // The peer, player 2, moves its ranger, then reports its health at 0.
+        toGame.WriteLine("1#0;0;9|0;0;0|0;0;-1");
+        RunUntil(() => opponent.position != new Vector3(0, 0, 10));
+        Assert.Equal(new Vector3(0, 0, 9), opponent.position);
+        toGame.WriteLine("8#1|0|0");
+        RunUntil(() => VersusMenu.FinishBattle);
+        Assert.Equal(1, PersonalManager.Instance.WinBattleBluetooth);
+        Assert.Equal(1, PersonalManager.Instance.countEnemy());
+        Assert.DoesNotContain(EngineLoop.errors, e => e.StackTrace.Contains("Versus"));
+    }
+
+    [Fact]
+    public void ThePeerBringingTheHostToZeroShowsTheLoseWindowThatGoesBackToTheMenu()
+    {
+        Fight();
+        toGame.WriteLine("8#0|0|0");
+        RunUntil(() => GameObject.Find("BluetoothLoseWindow(Clone)") != null);
+        Click("BluetoothLoseWindow", "OKButton");
+        RunUntil(() => loaded == "MainMenu");
+        Assert.Equal("MainMenu", loaded);
+        Assert.Equal(0, PersonalManager.Instance.WinBattleBluetooth);
+        Assert.Equal(0, PersonalManager.Instance.countEnemy());
+        Assert.DoesNotContain(EngineLoop.errors, e => e.StackTrace.Contains("Versus"));
+    }
+
+    [Fact]
+    public void APeerOfAnotherVersionIsRefused()
+    {
+        Host();
+        Assert.Equal("1", Receive());
+        toGame.WriteLine("1#0#7#3#2#1#1");
+        Assert.Null(Receive());
+        Assert.Equal("Can't connect!\nPlease use the same game version on the other device.", Message());
+        Assert.Null(GameObject.Find("ChallengeWindow(Clone)"));
+    }
+
+    [Fact]
+    public void AWinOverANewFriendOpensItsRewardSlotCreditedOnceAndTheSameFriendAddsNone()
+    {
+        // The battle's end as VersusGameplay records a win, against the peer's device id.
+        Assert.False(PersonalManager.Instance.hasBattle("peer-1"));
+        VersusMenu.FinishBattle = true;
+        MainMenu();
+        Transform slot = Content("BluetoothWinWindow", "NormalGift/Box0Button");
+        Text label = slot.Find("Text").GetComponent<Text>();
+        Assert.Equal("CLAIM", label.text);
+        Assert.Equal("2 WIN", Content("BluetoothWinWindow", "NormalGift/Box1Button/Text").GetComponent<Text>().text);
+
+        slot.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("Congratulations! You got Strawberry", Message());
+        Assert.Equal("CLAIMED", label.text);
+        Assert.False(slot.GetComponent<Button>().interactable);
+        Item food = Assert.Single(PersonalManager.Instance.GetStorageItems());
+        Assert.Equal((ItemType.Strawberry, 1), (food.Type, food.Quantity));
+        PersonalManager.Instance.Save();
+
+        Restart();
+        Assert.True(PersonalManager.Instance.hasBattle("peer-1"));
+        VersusMenu.FinishBattle = true;
+        MainMenu();
+        Click("BluetoothWinWindow", "NormalGift/Box0Button");
+        Assert.Equal("CLAIMED", Content("BluetoothWinWindow", "NormalGift/Box0Button/Text").GetComponent<Text>().text);
+        Assert.Equal("2 WIN", Content("BluetoothWinWindow", "NormalGift/Box1Button/Text").GetComponent<Text>().text);
+        Assert.Equal(1, Assert.Single(PersonalManager.Instance.GetStorageItems()).Quantity);
+        Assert.Empty(EngineLoop.errors);
+    }
+
+
+    public override void Dispose()
+    {
+        peer?.Close();
+        EngineLoop.sceneLoading = null;
+        Environment.SetEnvironmentVariable("OBVOTO_BT_DIR", null);
+        VersusMenu.FinishBattle = false;
+        GameManager.SetNormalGame(StageType.Park, 0);
+        GameManager.BattleLab = false;
+        base.Dispose();
+        if (Directory.Exists(btFolder)) Directory.Delete(btFolder, true);
+    }
+}
