@@ -173,8 +173,8 @@ public class FadeManager : MonoBehaviour
     /// </summary>
     public static void SetCameraSpaceWindow(Camera worldCamera, float planeDistance)
     {
-        // Reads the field without creating the manager, so a fade must have been started first.
-        Canvas canvas = instance.GetComponent<Canvas>();
+        // Creates the manager when no fade has made it yet: the victory screen calls this first.
+        Canvas canvas = Instance.GetComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceCamera;
         canvas.worldCamera = worldCamera;
         canvas.planeDistance = planeDistance;
