@@ -1,9 +1,5 @@
 using System;
 using System.IO;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 /// <summary>
 /// The interstitial LoadingGate asks for when a level is left (J30): no ad ever loads here.

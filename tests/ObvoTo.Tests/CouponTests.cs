@@ -4,10 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 /// <summary>
 /// Claiming a coupon code (J24) through ClaimCouponWindow and its CouponValidator, against the stand-in coupon

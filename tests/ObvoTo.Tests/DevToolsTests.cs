@@ -1,9 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using ObvoTo.Networking.Bluetooth;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 /// <summary>
 /// The developer-only scenes' components (the preview build's menus, the standalone versus lobby and its launcher):

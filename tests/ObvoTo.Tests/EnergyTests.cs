@@ -1,7 +1,3 @@
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-
 /// <summary>
 /// Energy regenerating (J22): EnergyManager over AndroidEnergyApp and the energy app's Java side, as the
 /// EnergyPanel shows it.

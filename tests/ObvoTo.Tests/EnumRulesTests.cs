@@ -1,5 +1,3 @@
-using Xunit;
-
 /// <summary>
 /// The orders and names of the game's enums that its casts, offsets and resource paths rely on.
 /// </summary>

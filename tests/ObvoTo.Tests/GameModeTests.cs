@@ -1,9 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>

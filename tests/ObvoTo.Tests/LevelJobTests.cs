@@ -1,10 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
-using ObvoTo.UI;
-using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
-using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>

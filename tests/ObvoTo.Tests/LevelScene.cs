@@ -1,9 +1,4 @@
 using System;
-using System.Linq;
-using System.Reflection;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// A level scene as the game loads it for GameManager, from the statics the menu sets: the tagged scene objects,
@@ -18,7 +13,7 @@ public abstract class LevelScene : EngineTest
     protected string loaded;
 
     /// <summary>A restart of the app builds the game's static inventory again from the saved profile.</summary>
-    protected LevelScene() { Serialized<Inventory>(null, "instance", null, BindingFlags.Static); }
+    protected LevelScene() { Serialized(typeof(Inventory), "instance", null); }
 
     /// <summary>Hits each enemy out of its spawn with a killing blow, up to max kills; true to go on.</summary>
     protected bool Kill(GameManager gm, int max)
@@ -31,22 +26,47 @@ public abstract class LevelScene : EngineTest
     /// <summary>The named button under the HUD's Control.</summary>
     protected static Button Control(GameManager gm, string path) { return gm.PlayGUI.transform.Find("Control/" + path).GetComponent<Button>(); }
 
-    /// <summary>The level scene as the game loads it, with the persistent objects of the menus.</summary>
-    protected GameManager Level()
+    /// <summary>The level scene as the game loads it, with the persistent objects of the menus: the ranger given is sent,
+    /// and the enemies spawn at enemies, by default far from it (they never reach it, nor does it pull in their drops
+    /// before the end).</summary>
+    protected GameManager Level(RangerType ranger = RangerType.Towa, Vector3? enemies = null)
     {
-        GameManager.SetRangers(new[] { RangerType.Towa });
+        GameManager.SetRangers(new[] { ranger });
         EngineLoop.sceneLoading = (index, name) => loaded = name;
         new GameObject("SoundManager").AddComponent<SoundManager>();
+        LevelAssets();
+        GameManager gm = LevelObjects(enemies ?? new Vector3(1000, 0, 0));
+
+        // The menus' persistent objects, which find the level's menu as it loads: UIManager with its event system
+        // and the loading gate (its halves hidden until a load closes it).
+        GameObject ui = Add(new GameObject("UIManager"), "EventSystem", "LoadingGate", typeof(Image), "LoadingGate/MonitorPanel/TitleText", typeof(Text),
+            "LoadingGate/MonitorPanel/ContentText", typeof(Text), "LoadingGate/MonitorPanel/TaptoContinue", "LoadingGate/MonitorPanel", typeof(VerticalAnimator),
+            "LoadingGate/GateLeft", typeof(HorizontalAnimator), "LoadingGate/GateRight", typeof(HorizontalAnimator), ".", typeof(UIHelper), typeof(UIManager));
+        ui.transform.Find("LoadingGate/GateLeft").gameObject.SetActive(false);
+        ui.transform.Find("LoadingGate/GateRight").gameObject.SetActive(false);
+        ui.transform.Find("LoadingGate").gameObject.AddComponent<LoadingGate>();
+        return gm;
+    }
+
+    /// <summary>The level scene's tagged objects, the enemies' spawn points at enemies and the rangers' (0, 0, 10) apart,
+    /// then its GameManager.</summary>
+    protected static GameManager LevelObjects(Vector3 enemies, int rangers = 1)
+    {
         Scene("Main Camera", "Spotlight", ".", typeof(Camera), typeof(CameraControl)).tag = "MainCamera";
         Scene("Light", ".", typeof(Light)).tag = "Directional";
         Scene("Rangers").tag = "Controller";
         Scene("Enemies").tag = "EnemyManager";
-        Scene("RangerSpawn", "A").tag = "RangerSpawn";
-        GameObject spawn = Scene("EnemySpawn", "A", "B", "C");
+        var spawn = new GameObject("RangerSpawn") { tag = "RangerSpawn" };
+        for (int i = 0; i < rangers; i++) At<Transform>(spawn, "P" + i).position = new Vector3(0, 0, 10 * i);
+        spawn = Scene("EnemySpawn", "A", "B", "C");
         spawn.tag = "Respawn";
-        // Far from the ranger: the enemies never reach it, nor does it pull in their drops before the end.
-        foreach (Transform point in spawn.transform) point.position = new Vector3(1000, 0, 0);
+        foreach (Transform point in spawn.transform) point.position = enemies;
+        return Scene("ORMenu", ".", typeof(GameManager)).GetComponent<GameManager>();
+    }
 
+    /// <summary>The HUD and the prefabs a level instantiates, bare with the components the code asks for.</summary>
+    protected static void LevelAssets()
+    {
         GameObject gui = Add(Prefab("Prefabs/uGUI/GameplayGUI"), ".", typeof(GameplayGUI), "Control", typeof(Canvas), "HUD", typeof(Canvas),
             "TrackGUI", typeof(Canvas), "DamageGUI", typeof(DamageGUI), "HUD/MissionPanel/Text", typeof(Text), "HUD/MissionPanel",
             typeof(MissionPanel), typeof(HorizontalAnimator), "HUD/NotificationPanel", typeof(NotificationManager),
@@ -75,6 +95,7 @@ public abstract class LevelScene : EngineTest
         foreach (string bar in new[] { "EnemyHealthBar", "BossHealthBar" })
             Add(Prefab("Prefabs/uGUI/" + bar), "Fill", typeof(Image), "BackFill", typeof(Image), ".", typeof(EntityHealthBar));
         Add(Prefab("Prefabs/uGUI/DamageText"), ".", typeof(Text), typeof(DamageText));
+        Add(Prefab("Prefabs/uGUI/ArrowNotif"), ".", typeof(Image));
         Add(Prefab("Prefabs/uGUI/TimerText"), "Text", typeof(Text));
         Add(Prefab("Prefabs/uGUI/ChatManager"), ".", typeof(ChatManager));
         Add(Prefab("Prefabs/uGUI/ChatBox"), "Text", typeof(Text), ".", typeof(RelativeUI), typeof(ChatBox));
@@ -98,8 +119,7 @@ public abstract class LevelScene : EngineTest
         Add(Prefab("Prefabs/uGUI/FadeManager"), "OverlayImage", typeof(Image), ".", typeof(Canvas), typeof(FadeManager));
         Add(Prefab("Prefabs/uGUI/Window/MessageWindow"), "TitleText", typeof(Text), "CloseButton", typeof(Button),
             "Content/MessageText", typeof(Text), ".", typeof(ORMessageWindow));
-        Add(Prefab("Prefabs/uGUI/CrystalCoinPanel"), "CrystalLabel/Text", typeof(Text), "CoinLabel/Text", typeof(Text),
-            "BuyCrystalButton", typeof(Button), "BuyCoinButton", typeof(Button), ".", typeof(HorizontalAnimator), typeof(CrystalCoinPanel));
+        CoinPanel(Prefab("Prefabs/uGUI/CrystalCoinPanel"));
         foreach (string fx in Enum.GetNames(typeof(ParticleManager.FXType)).Concat(new[] { "DashFX", "VictoryFX", "FireworkFX", "RangerTowaSpecialFX",
             "RangerHitFXTowa", "Enemy/BossCanyonDeadFX" }))
             Add(Prefab("Prefabs/Particle/" + fx), ".", typeof(ParticleSystem));
@@ -116,8 +136,9 @@ public abstract class LevelScene : EngineTest
             "Super/ArmaOwnBlack/Base/Body3/Body2/Body1/SholdR/ArmR/HandR/WeaponR/WeaponBlack/RAttackTrigger",
             "Super/ArmaOwnBlack/Base/Body3/Body2/Body1/SholdR/ArmR/HandR/WeaponR/WeaponBlack/Trail", typeof(WeaponTrail),
             ".", typeof(CharacterController), typeof(CapsuleCollider), typeof(Rigidbody), typeof(RangerDamageable), typeof(RangerTowa)).tag = "Player";
+        Tako("Tako", typeof(RangerTako));
         Type hit = typeof(EnemyDamageable);
-        Enemy("Boredom1", typeof(EnemyEgg1), hit, "ArmaEnemy01/Base/Body0/Body2/Front");
+        Enemy("Boredom1", typeof(EnemyEgg1), hit, "ArmaEnemy01/Base/Body0/Body2/Front", typeof(BoxCollider));
         Enemy("Boredom2", typeof(EnemyEgg2), hit, "ArmaEnemy02/Base/Body0/L1/A/B/C", "ArmaEnemy02/Base/Body0/R1/A/B/C");
         Enemy("Boredom3", typeof(EnemyEgg3), hit, "MagicParticle", typeof(ParticleController));
         Enemy("Boredom4", typeof(EnemyEgg4), hit, "ArmaEnemy03/Base/Body0/Head/UpFront", "ArmaEnemy03/Base/Body0/Body1/Tail1/A/B");
@@ -127,17 +148,6 @@ public abstract class LevelScene : EngineTest
         Enemy("Boss/BossCanyon2", typeof(BossCanyon2), typeof(BossCanyon2Damageable));
         Add(Prefab("Prefabs/Enemy/Boss/BossCanyonStinger"), "GroundStinger", "Stinger/ArmaTail/Tail1/Tail2/Tail3/Tail4/Tail5/Tail6/Tail7/Stinger_0",
             "Stinger", typeof(Animation), ".", typeof(Rigidbody), typeof(CapsuleCollider), typeof(BossPartDamageable), typeof(BossPart));
-        GameManager gm = Scene("ORMenu", ".", typeof(GameManager)).GetComponent<GameManager>();
-
-        // The menus' persistent objects, which find the level's menu as it loads: UIManager with its event system
-        // and the loading gate (its halves hidden until a load closes it).
-        GameObject ui = Add(new GameObject("UIManager"), "EventSystem", "LoadingGate", typeof(Image), "LoadingGate/MonitorPanel/TitleText", typeof(Text),
-            "LoadingGate/MonitorPanel/ContentText", typeof(Text), "LoadingGate/MonitorPanel/TaptoContinue", "LoadingGate/MonitorPanel", typeof(VerticalAnimator),
-            "LoadingGate/GateLeft", typeof(HorizontalAnimator), "LoadingGate/GateRight", typeof(HorizontalAnimator), ".", typeof(UIHelper), typeof(UIManager));
-        ui.transform.Find("LoadingGate/GateLeft").gameObject.SetActive(false);
-        ui.transform.Find("LoadingGate/GateRight").gameObject.SetActive(false);
-        ui.transform.Find("LoadingGate").gameObject.AddComponent<LoadingGate>();
-        return gm;
     }
 
     /// <summary>The device's Back key, for one frame.</summary>
@@ -154,11 +164,18 @@ public abstract class LevelScene : EngineTest
         base.Dispose();
     }
 
-    /// <summary>Sets a private field the game has no setter for (prefab data the inspector holds, or a static
-    /// that an app restart clears): the one reflection here.</summary>
-    protected static void Serialized<T>(T target, string field, object value, BindingFlags kind = BindingFlags.Instance)
+    /// <summary>Tako at Prefabs/Character/NAME, tagged Player: the limbs and head its combos hit with (their colliders off
+    /// until a combo's damage window, each with its damager), the super form's weapons, the body, then spec.</summary>
+    protected static void Tako(string name, params object[] spec)
     {
-        typeof(T).GetField(field, BindingFlags.NonPublic | kind).SetValue(target, value);
+        const string arma = "Normal/ArmaTako/Base/Body2/", weapon = "Super/ArmaOwnBlue/Base/Weapon";
+        GameObject tako = Add(Prefab("Prefabs/Character/" + name), "Normal", typeof(Animation), "Super", typeof(Animation));
+        foreach (string limb in new[] { "Body1/SholdR/ArmR/HandR", "Body1/SholdL/ArmL/HandL", "Body3/LegR1/LegR2", "Body3/LegL1/LegL2", "Body1/Neck/Head" })
+            At<BoxCollider>(tako, arma + limb).gameObject.AddComponent<RangerDamager>().collider.enabled = false;
+        foreach (string side in new[] { "L", "R" })
+            Add(tako, weapon + side + "/WeaponBlue", typeof(BoxCollider), typeof(ObjectSpinner), weapon + side + "/WeaponBlue/Trail", typeof(WeaponTrail));
+        Add(tako, ".", typeof(CharacterController), typeof(CapsuleCollider), typeof(Rigidbody), typeof(RangerDamageable)).tag = "Player";
+        Add(tako, spec);
     }
 
     /// <summary>An enemy prefab: the body Enemy.Awake needs, the parts its class looks up, then its damageable and class.</summary>
@@ -182,17 +199,8 @@ public abstract class LevelScene : EngineTest
     {
         Transform at = root.transform;
         foreach (object o in spec)
-        {
-            if (o is Type type) { at.gameObject.AddComponent(type); continue; }
-            at = root.transform;
-            if ((string)o == ".") continue;
-            foreach (string n in ((string)o).Split('/'))
-            {
-                Transform c = at.Find(n);
-                if (c == null) { c = new GameObject(n).transform; c.SetParent(at, false); }
-                at = c;
-            }
-        }
+            if (o is Type type) at.gameObject.AddComponent(type);
+            else at = (string)o == "." ? root.transform : At<Transform>(root, (string)o);
         return root;
     }
 }

@@ -1,12 +1,6 @@
 using System;
-using System.Linq;
-using System.Reflection;
 using Billing;
 using ObvoTo.Networking.Bluetooth;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 using static StartTests;
 
 /// <summary>
@@ -73,7 +67,7 @@ public class MenuTests : EngineTest
     {
         PersonalManager pm = PersonalManager.Instance;
         pm.AddStorageItem(ItemType.Strawberry, 3);
-        Field(typeof(Inventory), "instance", null);
+        Serialized(typeof(Inventory), "instance", null);
         Transform slots = OpenLevel().transform.Find("Content/InventoryPanel");
         StorageAssets();
 
@@ -115,7 +109,7 @@ public class MenuTests : EngineTest
         GameObject item = Prefab("StorageButton");
         At<Image>(item, "Icon");
         At<Text>(item, "CountText");
-        Field(Prefab("Prefabs/uGUI/StorageGridPanel").AddComponent<GridPanel>(), "buttonPrefab", item.AddComponent<GridButton>());
+        Serialized(Prefab("Prefabs/uGUI/StorageGridPanel").AddComponent<GridPanel>(), "buttonPrefab", item.AddComponent<GridButton>());
 
         GameObject slots = Window("BuyInventorySlotWindow");
         foreach (string row in new[] { "Content/ScrollRect/Content/SlotPanel/", "Content/ScrollRect/Content/AllPanel/" })
@@ -163,15 +157,6 @@ public class MenuTests : EngineTest
         ranger.AddComponent<CharacterController>();
         ranger.AddComponent<Animation>();
         At<Animation>(GameObject.FindWithTag("SpecialLevel"), "TakoRoom/Hatch");
-    }
-
-    /// <summary>
-    /// A private field: a serialized one as the scene or prefab holds it (the inspector's value), or, given a type,
-    /// a static the game sets once per run and a restart of the app would clear.
-    /// </summary>
-    static void Field(object target, string field, object value)
-    {
-        (target as Type ?? target.GetType()).GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).SetValue(target is Type ? null : target, value);
     }
 
     public override void Dispose()
@@ -227,10 +212,10 @@ public class MenuTests : EngineTest
         At<Transform>(button, "StarPanel");
         GameObject grid = Prefab("GridPanel");
         grid.AddComponent<HorizontalAnimator>();
-        Field(grid.AddComponent<GridPanel>(), "buttonPrefab", button.AddComponent<LevelButton>());
+        Serialized(grid.AddComponent<GridPanel>(), "buttonPrefab", button.AddComponent<LevelButton>());
         LevelSelection levels = At<LevelSelection>(menu, "LevelSelection/Content");
-        Field(levels, "gridPanelPrefab", grid.GetComponent<GridPanel>());
-        Field(levels, "buttonCount", 8);
+        Serialized(levels, "gridPanelPrefab", grid.GetComponent<GridPanel>());
+        Serialized(levels, "buttonCount", 8);
         menu.AddComponent<GraphicRaycaster>();
         menu.AddComponent<VersusMenu>();
         var main = menu.AddComponent<NMainMenu>();

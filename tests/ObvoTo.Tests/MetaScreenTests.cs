@@ -1,12 +1,7 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using Billing;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 using static StartTests;
 
 /// <summary>

@@ -1,6 +1,3 @@
-using UnityEngine;
-using Xunit;
-
 /// <summary>
 /// Google Play Games achievements (J26), whose sign-in is refused here.
 /// </summary>

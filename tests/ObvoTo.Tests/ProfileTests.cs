@@ -1,11 +1,6 @@
 using System;
-using System.Linq;
-using System.Reflection;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 using Object = UnityEngine.Object;
+using static StartTests;
 
 /// <summary>
 /// The saved profile through what changes it: the daily gift (J23), achievements (J25), and a stage's bosses
@@ -108,46 +103,14 @@ public class ProfileTests : EngineTest
         Assert.Equal(StageType.Canyon, pm.GetLastUnlockedStage());
     }
 
-    static void Click(GameObject root, string path) { root.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
-
-    static string Text(GameObject root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
-
     static string Message() { return Text(Object.FindObjectOfType<MessageWindow>().gameObject, "Content/MessageText"); }
-
-    /// <summary>The child at the path, made bare where missing, with a T added unless it has one.</summary>
-    static T At<T>(GameObject root, string path) where T : Component
-    {
-        Transform t = root.transform;
-        foreach (string part in path.Split('/'))
-        {
-            Transform c = t.Find(part);
-            if (c == null) { c = new GameObject(part).transform; c.SetParent(t, false); }
-            t = c;
-        }
-        return t.GetComponent<T>() ?? t.gameObject.AddComponent<T>();
-    }
-
-    /// <summary>A window prefab with the buttons it needs, and the window and message layers.</summary>
-    static GameObject Window<T>(string path, params string[] buttons) where T : ORWindow
-    {
-        if (typeof(T) != typeof(ORMessageWindow)) Window<ORMessageWindow>("Window/MessageWindow");
-        Prefab("Prefabs/uGUI/Window/WindowLayer");
-        Prefab("Prefabs/uGUI/Window/PopupLayer");
-        GameObject w = Prefab("Prefabs/uGUI/" + path);
-        foreach (string b in buttons.Append("CloseButton")) At<Button>(w, b);
-        At<Text>(w, "TitleText");
-        At<Transform>(w, "Content");
-        if (typeof(T) == typeof(ORMessageWindow)) { At<Text>(w, "Content/MessageText"); w.AddComponent<MessageWindow>(); }
-        w.AddComponent<T>();
-        return w;
-    }
 
     /// <summary>DailyGiftWindow keeps the date it last checked in statics that outlive a restart, read from the
     /// profile once per run (null: not read yet).</summary>
     static void LastChecked(DateTime? day)
     {
         foreach (var (f, v) in new[] { ("lastYear", day?.Year ?? -1), ("lastMonth", day?.Month ?? 0), ("lastDay", day?.Day ?? 0) })
-            typeof(DailyGiftWindow).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, v);
+            Serialized(typeof(DailyGiftWindow), f, v);
     }
 
     /// <summary>The gift window as NMainMenu makes it, with the box layer and the models its boxes load.</summary>
@@ -164,7 +127,7 @@ public class ProfileTests : EngineTest
         At<MeshRenderer>(box, "BoxKado");
         foreach (ItemType t in new[] { ItemType.Strawberry, ItemType.Carrot, ItemType.Candy })
             Prefab("Prefabs/Display/RecoveryItems/" + t).AddComponent<DisplayModel>();
-        GameObject prefab = Window<DailyGiftWindow>("Window/DailyGiftWindow", "Content/ClaimButton", "Content/RewardButton");
+        GameObject prefab = Window<DailyGiftWindow>("DailyGiftWindow", "Content/ClaimButton", "Content/RewardButton");
         At<Transform>(prefab, "Content/RewardButton/Overlay");
         for (int i = 0; i < 24; i++)
         {
@@ -187,7 +150,7 @@ public class ProfileTests : EngineTest
         foreach (string t in new[] { "UnlockedPanel/TitleText", "UnlockedPanel/DescText", "ClaimPanel/Reward/Text" }) At<Text>(unlocked, t);
         foreach (string i in new[] { "Image", "ClaimPanel/Reward/Image" }) At<Image>(unlocked, i);
         At<Button>(unlocked, "ClaimPanel/ClaimButton");
-        Window<ORMessageWindow>("Window/MessageWindow");
+        Window<ORMessageWindow>("MessageWindow");
         var menu = new GameObject("AchievementMenu");
         foreach (string b in new[] { "BottomLeftPanel/BackButton", "NavigationPanel/ButtonPanel/GooglePlayGameButton" }) At<Button>(menu, b);
         Transform rows = At<Transform>(menu, "ContentPanel/Content");

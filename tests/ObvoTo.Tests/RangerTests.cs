@@ -1,85 +1,14 @@
-using System;
-using System.Reflection;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-
 /// <summary>
 /// The player's ranger as a game makes it: GameManager.Awake (training ground) builds the HUD and the gameplay, whose
 /// CreateRanger instantiates "Prefabs/Character/Tako"; frames run until the ranger's 1 s hold ends and it idles.
 /// </summary>
-public class RangerTests : EngineTest
+public class RangerTests : LevelScene
 {
-    /// <summary>The object at path under root, made if missing, with the components given.</summary>
-    static GameObject N(GameObject root, string path, params Type[] types)
-    {
-        Transform t = root.transform;
-        foreach (string part in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
-        {
-            Transform c = t.Find(part);
-            if (c == null) (c = new GameObject(part).transform).SetParent(t, false);
-            t = c;
-        }
-        foreach (Type type in types) t.gameObject.AddComponent(type);
-        return t.gameObject;
-    }
-
-    /// <summary>A joystick and its knob, an inspector field (private: reflection).</summary>
-    static GameObject Stick(GameObject go)
-    {
-        var j = go.AddComponent<Joystick>();
-        typeof(Joystick).GetField("knobImage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(j, N(go, "Knob", typeof(Image)).GetComponent<Image>());
-        return go;
-    }
-
-    static OwnRanger Play()
+    /// <summary>The training ground's ranger, once idle.</summary>
+    OwnRanger Play()
     {
         GameManager.TrainingGround = true;
-        GameManager.SetRangers(new[] { RangerType.Tako });
-        N(N(new GameObject("Camera") { tag = "MainCamera" }, "", typeof(Camera), typeof(CameraControl)), "Spotlight");
-        new GameObject("Light") { tag = "Directional" }.AddComponent<Light>();
-        new GameObject("Sound").AddComponent<SoundManager>();
-        foreach (string tag in "Controller EnemyManager RangerSpawn".Split(' ')) N(new GameObject(tag) { tag = tag }, "Point");
-
-        var gui = Prefab("Prefabs/uGUI/GameplayGUI");
-        gui.AddComponent<GameplayGUI>();
-        foreach (string c in new[] { "Control", "HUD", "TrackGUI" }) N(gui, c, typeof(Canvas));
-        N(gui, "DamageGUI", typeof(DamageGUI));
-        N(gui, "HUD/MissionPanel/Text", typeof(Text)); N(gui, "HUD/MissionPanel", typeof(MissionPanel));
-        Stick(N(gui, "Control/MoveJoystick")).tag = "GameController";
-        Stick(N(gui, "Control/GunJoystick", typeof(Image), typeof(RepeatAdapter)));
-        foreach (string b in "Jump Dash Pause Henshin BottomRightPanel/AutoAim BottomRightPanel/SwapWeapon".Split(' '))
-            N(gui, "Control/" + b + "Button", typeof(Image), typeof(Button)).GetComponent<Button>().image = N(gui, "Control/" + b + "Button").GetComponent<Image>();
-        N(gui, "Control/HenshinButton/Icon", typeof(Image));
-        N(gui, "Control/AttackButton", typeof(RepeatButton)); N(gui, "Control/DefendButton", typeof(RepeatButton));
-        N(gui, "HUD/AmmoPanel/AmmoText", typeof(Text)); N(gui, "HUD/ComboText", typeof(Text));
-        foreach (string p in "ExpBar StatusBar/HealthBar StatusBar/SpecialBar StatusBar/AvatarIcon StatusBar/Dying2Icon StatusBar/BackHealthBar".Split(' '))
-            N(gui, "HUD/StatusPanel/" + p, typeof(Image));
-        N(gui, "HUD/StatusPanel/StatusBar/LevelText", typeof(Text)); N(gui, "HUD/StatusPanel", typeof(RangerStatusPanel));
-        Prefab("Prefabs/uGUI/InventoryPanel");
-        var slot = Prefab("Prefabs/uGUI/Button/InventoryButton");
-        N(slot, "Icon", typeof(Image)); N(slot, "CountText", typeof(Text)); N(slot, "", typeof(Button), typeof(ButtonSFX));
-        Prefab("Prefabs/uGUI/ChatManager").AddComponent<ChatManager>();
-        var pause = Prefab("Prefabs/uGUI/Window/PauseWindow");
-        foreach (string p in "CloseButton Content/ResumeButton Content/BackButton".Split(' ')) N(pause, p, typeof(Button));
-        N(pause, "TitleText", typeof(Text)); pause.AddComponent<Window>(); pause.AddComponent<ORWindow>();
-        Prefab("Prefabs/uGUI/Window/WindowLayer");
-        foreach (string fx in "DashFX LevelUpFX".Split(' ')) Prefab("Prefabs/Particle/" + fx).AddComponent<ParticleSystem>();
-
-        var r = Prefab("Prefabs/Character/Tako");
-        foreach (string p in "Body1/SholdR/ArmR/HandR Body1/SholdL/ArmL/HandL Body3/LegR1/LegR2 Body3/LegL1/LegL2 Body1/Neck/Head".Split(' '))
-            N(r, "Normal/ArmaTako/Base/Body2/" + p, typeof(BoxCollider));
-        foreach (string w in new[] { "Super/ArmaOwnBlue/Base/WeaponL/WeaponBlue", "Super/ArmaOwnBlue/Base/WeaponR/WeaponBlue" })
-        {
-            N(r, w + "/Trail", typeof(WeaponTrail));
-            N(r, w, typeof(BoxCollider), typeof(ObjectSpinner));
-        }
-        N(r, "Normal", typeof(Animation)); N(r, "Super", typeof(Animation));
-        N(r, "", typeof(CharacterController), typeof(CapsuleCollider), typeof(RangerTako), typeof(RangerDamageable));
-
-        new GameObject("GameManager").AddComponent<GameManager>();
-        OwnRanger ranger = GameManager.Instance.Character;
+        OwnRanger ranger = Level(RangerType.Tako).Character;
         EngineLoop.Run(60, () => ranger.GetFSM().CurrentState == RangerIdleState.Instance);
         return ranger;
     }
@@ -104,7 +33,7 @@ public class RangerTests : EngineTest
         r.Die();
         Assert.IsNotType<RangerDieState>(fsm.PreviousState);
         Assert.Empty(EngineLoop.errors);
-        // The die state ends, handing the ranger to the gameplay's closing scene (not built here).
+        // The die state ends, handing the ranger to the gameplay's closing scene.
         EngineLoop.Frame();
         Assert.False(r.enabled);
     }

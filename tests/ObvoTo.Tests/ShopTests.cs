@@ -1,10 +1,5 @@
-using System.Linq;
-using System.Reflection;
-using ObvoTo.UI;
-using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
-using Xunit;
+using static StartTests;
 
 /// <summary>
 /// The shop scene (J19) and opening a mystery box from its storage (J20), through ShopMenu's buttons.
@@ -69,64 +64,31 @@ public class ShopTests : EngineTest
         Assert.Empty(EngineLoop.errors);
     }
 
-    static void Click(GameObject root, string path) { root.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
-
-    static string Text(GameObject root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
-
     static string Message() { return Text(Object.FindObjectOfType<MessageWindow>().gameObject, "Content/MessageText"); }
-
-    /// <summary>The child at the path, made bare where missing, with a T added unless it has one.</summary>
-    static T At<T>(GameObject root, string path) where T : Component
-    {
-        Transform t = root.transform;
-        foreach (string part in path.Split('/'))
-        {
-            Transform c = t.Find(part);
-            if (c == null) { c = new GameObject(part).transform; c.SetParent(t, false); }
-            t = c;
-        }
-        return t.GetComponent<T>() ?? t.gameObject.AddComponent<T>();
-    }
-
-    static GameObject Window<T>(string path, params string[] texts) where T : ORWindow
-    {
-        GameObject w = Prefab("Prefabs/uGUI/" + path);
-        At<Button>(w, "CloseButton");
-        foreach (string p in texts.Append("TitleText")) At<Text>(w, p);
-        At<Transform>(w, "Content");
-        if (typeof(T) == typeof(ORMessageWindow)) w.AddComponent<MessageWindow>();
-        w.AddComponent<T>();
-        return w;
-    }
 
     /// <summary>The shop scene's menu with its named children, and the windows and models it loads.</summary>
     static GameObject Shop()
     {
         new GameObject("SoundManager").AddComponent<SoundManager>();
         new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        Prefab("Prefabs/uGUI/Window/WindowLayer");
-        Prefab("Prefabs/uGUI/Window/PopupLayer");
-        Window<ORMessageWindow>("Window/MessageWindow", "Content/MessageText");
-        GameObject buy = Window<ORWindow>("Window/BuyItemWindow", "Content/NameText", "Content/QuantityPanel/Text", "Content/PriceLabel/Text");
+        GameObject buy = Window<ORWindow>("BuyItemWindow", "Content/BuyButton");
+        At<Text>(buy, "Content/NameText", "Content/QuantityPanel/Text", "Content/PriceLabel/Text");
         At<Image>(buy, "Content/PriceLabel/Image");
-        At<Button>(buy, "Content/BuyButton");
         foreach (string b in new[] { "MinButton", "MinMinButton", "PlusButton", "PlusPlusButton" }) At<RepeatButton>(buy, "Content/" + b);
 
-        GameObject storage = Window<StorageWindow>("Window/StorageWindow");
-        foreach (string b in new[] { "NextButton", "PreviousButton", "ShopButton" }) At<Button>(storage, "Content/" + b);
+        GameObject storage = Window<StorageWindow>("StorageWindow", "Content/NextButton", "Content/PreviousButton", "Content/ShopButton");
         At<Transform>(storage, "Content/EmptyMessage");
         At<SnapScroller>(storage, "Content").GetComponent<ScrollRect>().content = At<RectTransform>(storage, "Content/Mask/ContentPane");
         GameObject cell = Prefab("Prefabs/uGUI/StorageCell");
         At<Image>(cell, "Icon");
         At<Text>(cell, "CountText");
         // The page's button prefab is a serialized field that only the editor sets.
-        typeof(GridPanel).GetField("buttonPrefab", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Prefab("Prefabs/uGUI/StorageGridPanel").AddComponent<GridPanel>(), cell.AddComponent<GridButton>());
+        Serialized(Prefab("Prefabs/uGUI/StorageGridPanel").AddComponent<GridPanel>(), "buttonPrefab", cell.AddComponent<GridButton>());
 
         GameObject layer = Prefab("Prefabs/uGUI/OpenBoxLayer");
         layer.AddComponent<Canvas>();
         At<Text>(layer, "MessagePanel/Text");
-        At<Button>(layer, "MessagePanel/OpenButton");
-        At<Button>(layer, "MessagePanel/CancelButton");
+        At<Button>(layer, "MessagePanel/OpenButton", "MessagePanel/CancelButton");
         GameObject box = Prefab("Prefabs/Display/Boxes/" + ItemType.Box);
         box.AddComponent<DisplayModel>();
         box.AddComponent<MysteriousBox>();
@@ -136,16 +98,12 @@ public class ShopTests : EngineTest
 
         var shop = new GameObject("ShopMenu");
         shop.SetActive(false);
-        foreach (string b in new[] { "BottomLeftPanel/BackButton", "NavigationPanel/ButtonPanel/StorageButton", "Content/InfoPanel/BuyButton",
-            "Content/TabButton1", "Content/TabButton2", "CrystalCoinPanel/BuyCrystalButton", "CrystalCoinPanel/BuyCoinButton" })
-            At<Button>(shop, b);
+        At<Button>(shop, "BottomLeftPanel/BackButton", "NavigationPanel/ButtonPanel/StorageButton", "Content/InfoPanel/BuyButton",
+            "Content/TabButton1", "Content/TabButton2");
         for (int i = 0; i < 11; i++) At<Button>(shop, "Content/ShopPanel/TabPane" + (i < 8 ? "1/" + i : "2/" + (i - 8)));
-        foreach (string t in new[] { "Content/InfoPanel/TitleText", "Content/InfoPanel/DescText", "Content/InfoPanel/PriceLabel/Text",
-            "CrystalCoinPanel/CrystalLabel/Text", "CrystalCoinPanel/CoinLabel/Text" })
-            At<Text>(shop, t);
-        foreach (string i in new[] { "Content/InfoPanel/PriceLabel/Image", "CrystalCoinPanel/CrystalLabel/Image", "CrystalCoinPanel/CoinLabel/Image" })
-            At<Image>(shop, i);
-        At<CrystalCoinPanel>(shop, "CrystalCoinPanel");
+        At<Text>(shop, "Content/InfoPanel/TitleText", "Content/InfoPanel/DescText", "Content/InfoPanel/PriceLabel/Text");
+        At<Image>(shop, "Content/InfoPanel/PriceLabel/Image", "CrystalCoinPanel/CrystalLabel/Image", "CrystalCoinPanel/CoinLabel/Image");
+        CoinPanel(At<Transform>(shop, "CrystalCoinPanel").gameObject);
         shop.AddComponent<ShopMenu>();
         shop.SetActive(true);
         EngineLoop.Frame();

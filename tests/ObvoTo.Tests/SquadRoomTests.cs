@@ -1,10 +1,6 @@
 using System;
-using System.Linq;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 using Object = UnityEngine.Object;
+using static StartTests;
 
 /// <summary>
 /// The squad room scene: status points (J17) and the laser gun upgrade (J18), through SquadRoom's buttons.
@@ -64,39 +60,7 @@ public class SquadRoomTests : EngineTest
         Assert.Empty(EngineLoop.errors);
     }
 
-    static void Click(GameObject root, string path) { root.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
-
-    static string Text(GameObject root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
-
     static string Message() { return Text(Object.FindObjectOfType<MessageWindow>().gameObject, "Content/MessageText"); }
-
-    /// <summary>The child at the path, made bare where missing, with a T added unless it has one.</summary>
-    static T At<T>(GameObject root, string path) where T : Component
-    {
-        Transform t = root.transform;
-        foreach (string part in path.Split('/'))
-        {
-            Transform c = t.Find(part);
-            if (c == null) { c = new GameObject(part).transform; c.SetParent(t, false); }
-            t = c;
-        }
-        return t.GetComponent<T>() ?? t.gameObject.AddComponent<T>();
-    }
-
-    /// <summary>A window prefab with the buttons it needs, and the window and message layers.</summary>
-    static GameObject Window<T>(string path, params string[] buttons) where T : ORWindow
-    {
-        if (typeof(T) != typeof(ORMessageWindow)) Window<ORMessageWindow>("Window/MessageWindow");
-        Prefab("Prefabs/uGUI/Window/WindowLayer");
-        Prefab("Prefabs/uGUI/Window/PopupLayer");
-        GameObject w = Prefab("Prefabs/uGUI/" + path);
-        foreach (string b in buttons.Append("CloseButton")) At<Button>(w, b);
-        At<Text>(w, "TitleText");
-        At<Transform>(w, "Content");
-        if (typeof(T) == typeof(ORMessageWindow)) { At<Text>(w, "Content/MessageText"); w.AddComponent<MessageWindow>(); }
-        w.AddComponent<T>();
-        return w;
-    }
 
     /// <summary>The squad room scene: the menu's named children, the gun parents, and the prefabs it loads.</summary>
     static GameObject SquadRoom()
@@ -118,14 +82,10 @@ public class SquadRoomTests : EngineTest
         At<ParticleEmitter>(tako, "xGatherEnergyFX");
         At<UnscaledParticleEmitter>(tako, "xGatherEnergyFX");
         tako.AddComponent<SquadRoomRanger>();
-        GameObject upgrade = Window<UpgradeGunWindow>("Window/UpgradeGunWindow", "Content/UpgradeButton");
+        GameObject upgrade = Window<UpgradeGunWindow>("UpgradeGunWindow", "Content/UpgradeButton");
         foreach (string t in new[] { "NameText", "UpgradeLabel/BeforeText", "UpgradeLabel/AfterText", "PriceLabel/Text" }) At<Text>(upgrade, "Content/" + t);
         At<Image>(upgrade, "Content/PriceLabel/Image");
-        GameObject coins = Prefab("Prefabs/uGUI/CrystalCoinPanel");
-        foreach (string b in new[] { "BuyCrystalButton", "BuyCoinButton" }) At<Button>(coins, b);
-        foreach (string t in new[] { "CrystalLabel/Text", "CoinLabel/Text" }) At<Text>(coins, t);
-        coins.AddComponent<HorizontalAnimator>();
-        coins.AddComponent<CrystalCoinPanel>();
+        CoinPanel(Prefab("Prefabs/uGUI/CrystalCoinPanel"));
 
         var room = new GameObject("SquadRoom");
         foreach (string b in new[] { "LayerBack/Content/HenshinButton", "LayerBack/Content/BaseStatusPanel/PointPanel/AddButton",

@@ -1,8 +1,3 @@
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-
 /// <summary>
 /// Starting the app (J1): Patcher's OBB gate, then AppLimiter in build index 1 routing on or, at its 48 h limit,
 /// thanking the player and quitting. Its helpers build, bare, what every later scene relies on; the menu tests use them.
@@ -95,11 +90,7 @@ public class StartTests : EngineTest
         ui.AddComponent<UIManager>();
         ui.SetActive(true);
         new GameObject("SoundManager").AddComponent<SoundManager>();
-        Prefab("Prefabs/uGUI/Window/WindowLayer");
-        Prefab("Prefabs/uGUI/Window/PopupLayer");
-        GameObject message = Window("MessageWindow");
-        At<Text>(message, "Content/MessageText");
-        message.AddComponent<ORMessageWindow>();
+        Window<ORMessageWindow>("MessageWindow");
     }
 
     /// <summary>A window prefab at Prefabs/uGUI/Window/NAME with what ORWindow and Window look up.</summary>
@@ -112,31 +103,19 @@ public class StartTests : EngineTest
         return prefab;
     }
 
-    /// <summary>
-    /// The objects at the paths under root, made bare where missing, each with a T added unless it has one; returns
-    /// the last one's T.
-    /// </summary>
-    internal static T At<T>(GameObject root, params string[] paths) where T : Component
+    /// <summary>A window prefab with its T and the buttons given, and the window and popup layers and message window it
+    /// shows on.</summary>
+    internal static GameObject Window<T>(string name, params string[] buttons) where T : ORWindow
     {
-        T found = null;
-        foreach (string path in paths)
-        {
-            Transform t = root.transform;
-            foreach (string part in path.Split('/'))
-            {
-                Transform c = t.Find(part);
-                if (c == null) { c = new GameObject(part).transform; c.SetParent(t, false); }
-                t = c;
-            }
-            found = t.GetComponent<T>();
-            if (found == null) found = t.gameObject.AddComponent<T>();
-        }
-        return found;
+        if (typeof(T) != typeof(ORMessageWindow)) Window<ORMessageWindow>("MessageWindow");
+        Prefab("Prefabs/uGUI/Window/WindowLayer");
+        Prefab("Prefabs/uGUI/Window/PopupLayer");
+        GameObject w = Window(name);
+        At<Button>(w, buttons);
+        if (typeof(T) == typeof(ORMessageWindow)) { At<Text>(w, "Content/MessageText"); w.AddComponent<MessageWindow>(); }
+        w.AddComponent<T>();
+        return w;
     }
-
-    internal static string Text(Transform root, string path) { return root.Find(path).GetComponent<Text>().text; }
-
-    internal static void Click(Transform root, string path) { root.Find(path).GetComponent<Button>().onClick.Invoke(); }
 
     /// <summary>The message window UIManager shows.</summary>
     internal static ORMessageWindow Message() { return Object.FindObjectOfType<ORMessageWindow>(); }

@@ -1,10 +1,4 @@
-using System.Linq;
-using System.Reflection;
 using Billing;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 /// <summary>
 /// Buying crystals from the store (J21) and renting a ranger with crystals when the store can't sell it (J15).
@@ -16,16 +10,10 @@ public class StoreTests : EngineTest
     {
         foreach (string path in paths)
         {
-            Transform t = root.transform;
-            foreach (string n in path.Split('/'))
-            {
-                Transform c = t.Find(n);
-                if (c == null) { c = new GameObject(n).transform; c.SetParent(t, false); }
-                t = c;
-            }
-            if (path.EndsWith("Text") || path.EndsWith("Label")) t.gameObject.AddComponent<Text>();
-            else if (path.EndsWith("Button")) t.gameObject.AddComponent<Button>();
-            else if (path.EndsWith("Image") || path.EndsWith("Icon")) t.gameObject.AddComponent<Image>();
+            GameObject t = At<Transform>(root, path).gameObject;
+            if (path.EndsWith("Text") || path.EndsWith("Label")) t.AddComponent<Text>();
+            else if (path.EndsWith("Button")) t.AddComponent<Button>();
+            else if (path.EndsWith("Image") || path.EndsWith("Icon")) t.AddComponent<Image>();
         }
         return root;
     }
@@ -47,15 +35,7 @@ public class StoreTests : EngineTest
         Window<ORMessageWindow>("MessageWindow", "Content/MessageText");
     }
 
-    static CrystalCoinPanel CoinPanel(GameObject go)
-    {
-        Kids(go, "CrystalLabel/Text", "CoinLabel/Text", "BuyCrystalButton", "BuyCoinButton").AddComponent<HorizontalAnimator>();
-        return go.AddComponent<CrystalCoinPanel>();
-    }
-
     static string Message() { return Object.FindObjectOfType<MessageWindow>().GetContent<Text>("MessageText").text; }
-
-    static void Click(Component c, string path) { c.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
 
     /// <summary>Only a test sets the store to paid; every test ends unpaid.</summary>
     public override void Dispose()
@@ -91,12 +71,6 @@ public class StoreTests : EngineTest
         Restart();
         Assert.Equal(500, PersonalManager.Instance.Crystals);
         Assert.Empty(EngineLoop.errors);
-    }
-
-    /// <summary>A scene's serialized reference, which only the scene file sets.</summary>
-    static void Serialized(object o, string field, object value)
-    {
-        o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
     }
 
     [Fact]

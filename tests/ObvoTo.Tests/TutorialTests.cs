@@ -1,8 +1,4 @@
-using ObvoTo.UI;
-using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
-using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -81,13 +77,7 @@ public class TutorialTests : LevelScene
         GameManager.Tutorial = true;
         Scene("SpecialLevel", "BoredomBorders/A", "BoredomBorders/B", "BoredomBorders/C", "BoredomBorders/D").tag = "SpecialLevel";
         Scene("OtherSpawn", "A").tag = "OtherSpawn";
-        Add(Prefab("Prefabs/Character/TakoTutorial"), "Normal", typeof(Animation), "Normal/FaceTako", typeof(MeshRenderer), "Super", typeof(Animation),
-            "Normal/ArmaTako/Base/Body2/Body1/SholdR/ArmR/HandR", typeof(BoxCollider), "Normal/ArmaTako/Base/Body2/Body1/SholdL/ArmL/HandL", typeof(BoxCollider),
-            "Normal/ArmaTako/Base/Body2/Body3/LegR1/LegR2", typeof(BoxCollider), "Normal/ArmaTako/Base/Body2/Body3/LegL1/LegL2", typeof(BoxCollider),
-            "Normal/ArmaTako/Base/Body2/Body1/Neck/Head", typeof(BoxCollider), "Super/ArmaOwnBlue/Base/WeaponL/WeaponBlue/Trail", typeof(WeaponTrail),
-            "Super/ArmaOwnBlue/Base/WeaponR/WeaponBlue/Trail", typeof(WeaponTrail), "Super/ArmaOwnBlue/Base/WeaponL/WeaponBlue", typeof(BoxCollider),
-            typeof(ObjectSpinner), "Super/ArmaOwnBlue/Base/WeaponR/WeaponBlue", typeof(BoxCollider), typeof(ObjectSpinner), ".", typeof(CharacterController),
-            typeof(CapsuleCollider), typeof(Rigidbody), typeof(RangerDamageable), typeof(RangerTakoTutorial), typeof(TutorialTako)).tag = "Player";
+        Tako("TakoTutorial", typeof(RangerTakoTutorial), typeof(TutorialTako), "Normal/FaceTako", typeof(MeshRenderer));
         Add(Prefab("Prefabs/TutorialTako"), "FaceTako", typeof(MeshRenderer), "ArmaTakoScene/Base/Body2/Body1/SholdR/ArmR/HandR/fbxCownsole",
             typeof(Rigidbody), ".", typeof(Animation));
         Add(Prefab("Prefabs/Enemy/TutorialEnemy"), "ChatHUD", ".", typeof(Animation), typeof(Rigidbody), typeof(NavMeshAgent), typeof(CapsuleCollider),

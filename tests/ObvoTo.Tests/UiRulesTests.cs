@@ -1,8 +1,4 @@
-using ObvoTo.UI;
-using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
-using Xunit;
 
 /// <summary>
 /// Rules of the settings, the UI controls and GameUtil that the menus rest on.

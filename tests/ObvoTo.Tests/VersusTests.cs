@@ -4,19 +4,14 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using ObvoTo.Networking.Bluetooth;
-using ObvoTo.UI;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 /// <summary>
 /// Battle Lab (J8, J9): the main menu's Battle Lab hosts the versus through the game's VersusMenu and
 /// BluetoothManager; the test plays the other phone over the Bluetooth stand-in's loopback socket.
 /// </summary>
-public class VersusTests : EngineTest
+public class VersusTests : LevelScene
 {
     readonly string btFolder = Path.Combine(Path.GetTempPath(), "obvoto-tests", "bt" + Guid.NewGuid().ToString("N"));
-    string loaded;
     NMainMenu menu;
     TcpClient peer;
     StreamReader fromGame;
@@ -67,7 +62,8 @@ public class VersusTests : EngineTest
     /// Lab and gift windows load; runs until the menu has entered.</summary>
     void MainMenu()
     {
-        LoadingGate.waitGate = false; // a static: no load is under way in a fresh app
+        LoadingGate.waitGate = false; // statics: no load is under way in a fresh app, nor a return from a level
+        NMainMenu.BackToLevel = false;
         EngineLoop.sceneLoading = (index, name) => loaded = name;
         new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         Window<ORMessageWindow>("MessageWindow", "MessageText");
@@ -133,65 +129,6 @@ public class VersusTests : EngineTest
         EngineLoop.Run(90);
     }
 
-    /// <summary>The prefabs the VersusLevel's GameManager loads: the HUD, the pause window and the ranger both players
-    /// chose (Tako).</summary>
-    static void VersusLevelAssets()
-    {
-        GameObject gui = Prefab("Prefabs/uGUI/GameplayGUI");
-        gui.tag = "GameplayGUI";
-        foreach (string c in new[] { "JumpButton", "DashButton", "PauseButton", "BottomRightPanel/SwapWeaponButton", "HenshinButton/Icon" }) Bare(gui, "Control/" + c);
-        foreach (string c in new[] { "AttackButton", "DefendButton" }) Bare(gui, "Control/" + c, typeof(RepeatButton));
-        Bare(gui, "Control/GunJoystick", typeof(Image), typeof(Joystick), typeof(RepeatAdapter));
-        Bare(gui, "Control/MoveJoystick", typeof(Joystick)).tag = "GameController";
-        GameObject aim = Bare(gui, "Control/BottomRightPanel/AutoAimButton", typeof(Image));
-        aim.GetComponent<Button>().image = aim.GetComponent<Image>();
-        foreach (string c in new[] { "AmmoPanel/AmmoText", "ComboText", "MissionPanel/Text", "StatusPanel/StatusBar/LevelText", "StatusPanel/StatusBar/AvatarIcon", "StatusPanel/StatusBar/Dying2Icon" }) Bare(gui, "HUD/" + c);
-        foreach (string c in new[] { "ExpBar", "StatusBar/HealthBar", "StatusBar/SpecialBar", "StatusBar/BackHealthBar" }) Bare(gui, "HUD/StatusPanel/" + c, typeof(Image));
-        Bare(gui, "HUD/StatusPanel", typeof(RangerStatusPanel));
-        Bare(gui, "HUD/MissionPanel", typeof(MissionPanel));
-        foreach (string c in new[] { "Control", "HUD", "TrackGUI" }) Bare(gui, c, typeof(Canvas));
-        Bare(gui, "DamageGUI", typeof(DamageGUI));
-        gui.AddComponent<GameplayGUI>();
-        Prefab("Prefabs/uGUI/InventoryPanel");
-        GameObject slot = Prefab("Prefabs/uGUI/Button/InventoryButton");
-        slot.AddComponent<Button>();
-        slot.AddComponent<ButtonSFX>();
-        foreach (string c in new[] { "Icon", "CountText" }) Bare(slot, c);
-        Window<ORWindow>("PauseWindow", "ResumeButton", "BackButton");
-        Window<ORWindow>("BluetoothLoseWindow", "OKButton");
-        Prefab("Prefabs/Particle/DashFX").AddComponent<ParticleSystem>();
-
-        GameObject tako = Prefab("Prefabs/Character/Tako");
-        Bare(tako, "Normal", typeof(Animation));
-        Bare(tako, "Super", typeof(Animation));
-        foreach (string c in new[] { "Body1/SholdR/ArmR/HandR", "Body1/SholdL/ArmL/HandL", "Body1/Neck/Head", "Body3/LegR1/LegR2", "Body3/LegL1/LegL2" })
-            Bare(tako, "Normal/ArmaTako/Base/Body2/" + c, typeof(BoxCollider));
-        foreach (string c in new[] { "WeaponL", "WeaponR" })
-        {
-            Bare(tako, "Super/ArmaOwnBlue/Base/" + c + "/WeaponBlue/Trail", typeof(WeaponTrail));
-            Bare(tako, "Super/ArmaOwnBlue/Base/" + c + "/WeaponBlue", typeof(BoxCollider), typeof(ObjectSpinner));
-        }
-        foreach (Type t in new[] { typeof(CharacterController), typeof(CapsuleCollider), typeof(RangerDamageable), typeof(RangerTako) }) tako.AddComponent(t);
-    }
-
-    /// <summary>The VersusLevel scene's own objects, bare.</summary>
-    static void VersusLevel()
-    {
-        new GameObject("WindowLayer") { tag = "WindowLayer" };
-        new GameObject("PopupLayer") { tag = "Popup" };
-        var cam = new GameObject("Main Camera") { tag = "MainCamera" };
-        cam.AddComponent<Camera>();
-        Bare(cam, "Spotlight");
-        cam.AddComponent<CameraControl>();
-        new GameObject("Light") { tag = "Directional" }.AddComponent<Light>();
-        new GameObject("Rangers") { tag = "Controller" };
-        new GameObject("Enemies") { tag = "EnemyManager" };
-        var spawn = new GameObject("RangerSpawn") { tag = "RangerSpawn" };
-        Bare(spawn, "P1");
-        Bare(spawn, "P2").transform.position = new Vector3(0, 0, 10);
-        new GameObject("GameManager").AddComponent<GameManager>();
-    }
-
     static Transform Content(string window, string path)
     {
         return GameObject.Find(window + "(Clone)").transform.Find("Content/" + path);
@@ -252,8 +189,10 @@ public class VersusTests : EngineTest
         toGame.WriteLine("ready");
         Assert.Equal("ready", Receive());
         Assert.Equal("open gate|" + SystemInfo.deviceUniqueIdentifier, Receive());
-        VersusLevelAssets();
-        EngineLoop.sceneLoading = (index, name) => { if ((loaded = name) == "VersusLevel") VersusLevel(); };
+        // The VersusLevel: a level's prefabs and scene, with the two rangers' spawn points.
+        LevelAssets();
+        Window<ORWindow>("BluetoothLoseWindow", "OKButton");
+        EngineLoop.sceneLoading = (index, name) => { if ((loaded = name) == "VersusLevel") LevelObjects(Vector3.zero, 2); };
         toGame.WriteLine("open gate|peer-1");
         RunUntil(() => loaded != null);
         Assert.Equal("VersusLevel", loaded);
