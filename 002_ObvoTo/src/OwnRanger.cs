@@ -280,7 +280,11 @@ public abstract class OwnRanger : GameEntity, ISpeaker {
 		return stateMachine;
 	}
 
+	/// <summary>
+	/// The battle starts for this ranger; the player's own counts as used.
+	/// </summary>
 	internal void OnStart() {
+		if(IsMyRanger) PersonalManager.Instance.SetRangerUsed(Type);
 		Controller.Start();
 	}
 
@@ -506,6 +510,7 @@ public abstract class OwnRanger : GameEntity, ISpeaker {
 		TargetInfo t = gameManager.GetClosestEnemyForward(this, GUN_SQRANGE);
 		if(t.entity == null) t = gameManager.GetClosestPropForward(Position, GUN_SQRANGE, Forward);
 		if(t.entity != null && t.entity.GetComponent<Damageable>().ApplyDamage(this, gunPower, AttackType.Normal, 5) >= 0) {
+			if(IsMyRanger && t.entity is Enemy) PersonalManager.Instance.AddShootHit();
 			OnComboHit(Position + entityTransform.rotation * BulletLocalPos, t.entity.gameObject);
 		}
 		if(Ammo == 0 && OnNoAmmo != null) OnNoAmmo();
@@ -614,6 +619,7 @@ public abstract class OwnRanger : GameEntity, ISpeaker {
 		if(IsMyRanger) {
 			gCamera.Reset();
 			gameManager.NotifyRangerMode(this);
+			PersonalManager.Instance.SetRangerTransformed(Type);
 		}
 		RangerModeCount++;
 		Invincible = false;

@@ -293,6 +293,12 @@ public class PersonalManager : Singleton<PersonalManager> {
     /// </summary>
     public void UnlockRanger(RangerType type) { d.unlocked[(int)type] = true; }
 
+    /// <summary>
+    /// The player took the ranger into a battle (used), or changed it into ranger mode in one (transformed).
+    /// </summary>
+    public void SetRangerUsed(RangerType type) { d.used[(int)type] = true; }
+    public void SetRangerTransformed(RangerType type) { d.transformed[(int)type] = true; }
+
     public bool IsAllLevel10() { return d.levels.All(l => l >= 10); }
     public bool IsAllHasUsed() { return d.used.All(b => b); }
     public bool IsAllHasTransform() { return d.transformed.All(b => b); }
@@ -533,7 +539,11 @@ public class PersonalManager : Singleton<PersonalManager> {
     }
 
     public int TotalKillCount { get { return d.totalKills; } }
+    /// <summary>
+    /// Laser shots of the player's ranger that hit a boredom.
+    /// </summary>
     public int ShootCount { get { return d.shootCount; } }
+    public void AddShootHit() { d.shootCount++; }
     public int ItemsUsed { get { return d.itemsUsed; } }
 
     /// <summary>
