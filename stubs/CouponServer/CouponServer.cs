@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 
 static class CouponServer
@@ -18,7 +17,7 @@ static class CouponServer
     };
     static Dictionary<string, string[]> coupons;
 
-    /// Usage: CouponServer PORT. Stops when stdin closes or on Ctrl-C.
+    /// Usage: CouponServer PORT. Stops when stdin closes.
     static int Main(string[] args)
     {
         coupons = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "coupons.txt"))
@@ -27,11 +26,8 @@ static class CouponServer
         var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
         listener.Start();
         Console.WriteLine("listening on 127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-        var stop = new ManualResetEventSlim();
-        Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-        new Thread(() => { while (Console.In.ReadLine() != null) { } stop.Set(); }) { IsBackground = true }.Start();
         Task.Run(async () => { while (true) { var client = await listener.AcceptTcpClientAsync(); _ = Task.Run(() => Serve(client)); } });
-        stop.Wait();
+        while (Console.In.ReadLine() != null) { }
         listener.Stop();
         return 0;
     }

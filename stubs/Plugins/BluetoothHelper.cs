@@ -32,8 +32,8 @@ namespace Stubs.Android
 
         static string Folder { get { return Environment.GetEnvironmentVariable("OBVOTO_BT_DIR") ?? Path.Combine(Path.GetTempPath(), "obvoto-bt"); } }
 
-        /// <summary>The device name others' scans show: OBVOTO_BT_NAME, else from the device id.</summary>
-        static string DeviceName { get { return Environment.GetEnvironmentVariable("OBVOTO_BT_NAME") ?? "ObvoTo " + SystemInfo.deviceUniqueIdentifier; } }
+        /// <summary>The device name others' scans show, from the device id.</summary>
+        static string DeviceName { get { return "ObvoTo " + SystemInfo.deviceUniqueIdentifier; } }
 
         public BluetoothHelper()
         {

@@ -10,10 +10,10 @@ namespace Stubs.Android
         [ModuleInitializer]
         internal static void Register()
         {
-            AndroidJavaObject.Register("com.unity3d.player.UnityPlayer", args => UnityPlayer.Instance);
-            AndroidJavaObject.Register("android.view.View", args => new View());
-            AndroidJavaObject.Register("com.belralin.UnityEnergyApp", args => UnityEnergyApp.Instance);
-            AndroidJavaObject.Register("com.belralin.android.BluetoothHelper", args => new BluetoothHelper());
+            AndroidJavaObject.Register("com.unity3d.player.UnityPlayer", () => UnityPlayer.Instance);
+            AndroidJavaObject.Register("android.view.View", () => new View());
+            AndroidJavaObject.Register("com.belralin.UnityEnergyApp", () => UnityEnergyApp.Instance);
+            AndroidJavaObject.Register("com.belralin.android.BluetoothHelper", () => new BluetoothHelper());
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Android player's Java class com.unity3d.player.UnityPlayer: its static field currentActivity,
 // the game's activity, which the game hands to the Java plugins; and its window's decor view and android.view.View,
-// which UIManager's immersive mode calls.
+// which UIManager's immersive mode calls (nothing here shows the system UI, so the flags set are not kept).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -43,8 +43,8 @@ namespace Stubs.Android
         }
     }
 
-    /// <summary>Stand-in for android.view.View: its SYSTEM_UI_FLAG_* constants (Android's values), and a view that keeps
-    /// the system UI visibility it is set to.</summary>
+    /// <summary>Stand-in for android.view.View: its SYSTEM_UI_FLAG_* constants (Android's values), and a view that takes
+    /// the system UI visibility.</summary>
     public class View : IJavaStandIn
     {
         static readonly Dictionary<string, int> flags = new Dictionary<string, int> {
@@ -53,12 +53,10 @@ namespace Stubs.Android
             { "SYSTEM_UI_FLAG_LAYOUT_FULLSCREEN", 0x400 }, { "SYSTEM_UI_FLAG_IMMERSIVE_STICKY", 0x1000 },
         };
 
-        public int SystemUiVisibility { get; private set; }
-
         public object Call(string methodName, object[] args)
         {
             if (methodName.StartsWith("get:") && flags.TryGetValue(methodName.Substring(4), out int flag)) return flag;
-            if (methodName == "setSystemUiVisibility") { SystemUiVisibility = (int)args[0]; return null; }
+            if (methodName == "setSystemUiVisibility") return null;
             throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
         }
     }

@@ -18,25 +18,23 @@ namespace UnityEngine
     }
 
     /// Static and instance calls both reach IJavaStandIn.Call; reading a static field f is Call("get:f").
-    /// An AndroidJavaObject argument reaches the stand-in as its IJavaStandIn, and an IJavaStandIn result
-    /// asked for as AndroidJavaObject comes back wrapped. An unregistered class throws, as off the device.
+    /// An IJavaStandIn result asked for as AndroidJavaObject comes back wrapped. An unregistered class throws,
+    /// as off the device.
     public class AndroidJavaObject : IDisposable
     {
-        static readonly Dictionary<string, Func<object[], IJavaStandIn>> classes = new Dictionary<string, Func<object[], IJavaStandIn>>();
+        static readonly Dictionary<string, Func<IJavaStandIn>> classes = new Dictionary<string, Func<IJavaStandIn>>();
         readonly IJavaStandIn standIn;
 
-        public static void Register(string className, Func<object[], IJavaStandIn> factory) { classes[className] = factory; }
+        public static void Register(string className, Func<IJavaStandIn> factory) { classes[className] = factory; }
 
         public AndroidJavaObject(string className, params object[] args)
         {
-            if (!classes.TryGetValue(className, out Func<object[], IJavaStandIn> factory))
+            if (!classes.TryGetValue(className, out Func<IJavaStandIn> factory))
                 throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
-            standIn = factory(Unwrap(args));
+            standIn = factory();
         }
 
         AndroidJavaObject(IJavaStandIn standIn) { this.standIn = standIn; }
-
-        static object[] Unwrap(object[] args) => Array.ConvertAll(args, a => a is AndroidJavaObject o ? o.standIn : a);
 
         static T Result<T>(object r)
         {
@@ -44,10 +42,10 @@ namespace UnityEngine
             return r == null ? default : (T)r;
         }
 
-        public void Call(string methodName, params object[] args) { standIn.Call(methodName, Unwrap(args)); }
-        public ReturnType Call<ReturnType>(string methodName, params object[] args) => Result<ReturnType>(standIn.Call(methodName, Unwrap(args)));
-        public void CallStatic(string methodName, params object[] args) { standIn.Call(methodName, Unwrap(args)); }
-        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => Result<ReturnType>(standIn.Call(methodName, Unwrap(args)));
+        public void Call(string methodName, params object[] args) { standIn.Call(methodName, args); }
+        public ReturnType Call<ReturnType>(string methodName, params object[] args) => Result<ReturnType>(standIn.Call(methodName, args));
+        public void CallStatic(string methodName, params object[] args) { standIn.Call(methodName, args); }
+        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => Result<ReturnType>(standIn.Call(methodName, args));
         public FieldType GetStatic<FieldType>(string fieldName) => Result<FieldType>(standIn.Call("get:" + fieldName, new object[0]));
         public void Dispose() { }
     }

@@ -18,7 +18,7 @@ namespace UnityEngine
         public static Action<int, string> sceneLoading;
         /// <summary>Exceptions the game's messages and coroutines threw; Unity logs them and goes on.</summary>
         public static readonly List<Exception> errors = new List<Exception>();
-        public static int frameCount { get; private set; }
+        internal static int frameCount;
         public static bool quit { get; private set; }
 
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();

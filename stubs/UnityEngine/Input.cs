@@ -9,12 +9,13 @@ namespace UnityEngine
 
     public static class Input
     {
-        /// The driver (or a test) sets these for a frame and clears them afterwards.
+        /// The driver (or a test) sets these for a frame and clears them afterwards; a button pressed in a
+        /// frame is held in it.
         public static KeyCode? keyDown;
-        public static readonly bool[] mouseButtons = new bool[3], mouseButtonsDown = new bool[3];
+        public static readonly bool[] mouseButtonsDown = new bool[3];
 
         public static bool GetKeyDown(KeyCode key) => keyDown == key;
-        public static bool GetMouseButton(int button) => mouseButtons[button];
+        public static bool GetMouseButton(int button) => mouseButtonsDown[button];
         public static bool GetMouseButtonDown(int button) => mouseButtonsDown[button];
     }
 

@@ -18,7 +18,6 @@ namespace UnityEngine
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
-        public override string ToString() => $"({x:F1}, {y:F1})";
     }
 
     public struct Vector3
@@ -63,7 +62,7 @@ namespace UnityEngine
         }
 
         /// Unity's order: z, then x, then y.
-        public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, 0f, 1f, 0f) * AngleAxis(x, 1f, 0f, 0f) * AngleAxis(z, 0f, 0f, 1f);
+        public static Quaternion Euler(float x, float y, float z) => Multiply(Multiply(AngleAxis(y, 0f, 1f, 0f), AngleAxis(x, 1f, 0f, 0f)), AngleAxis(z, 0f, 0f, 1f));
 
         public static Quaternion LookRotation(Vector3 forward)
         {
@@ -90,22 +89,7 @@ namespace UnityEngine
 
         internal static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
-        /// Euler angles in degrees, each in [0, 360), for Unity's z-x-y order.
-        internal Vector3 eulerAngles
-        {
-            get
-            {
-                float m02 = 2f * (x * z + w * y), m12 = 2f * (y * z - w * x), m22 = 1f - 2f * (x * x + y * y);
-                float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z), m00 = 1f - 2f * (y * y + z * z), m20 = 2f * (x * z - w * y);
-                double ax = Math.Asin(Math.Clamp(-m12, -1f, 1f)), ay, az;
-                if (Math.Abs(m12) < 0.9999f) { ay = Math.Atan2(m02, m22); az = Math.Atan2(m10, m11); }
-                else { ay = Math.Atan2(-m20, m00); az = 0; }
-                return new Vector3(Deg(ax), Deg(ay), Deg(az));
-            }
-        }
-        static float Deg(double r) { float d = (float)(r * Mathf.Rad2Deg) % 360f; return d < 0f ? d + 360f : d + 0f; }
-
-        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+        internal static Quaternion Multiply(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y, a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
             a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x, a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
 
@@ -119,7 +103,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float Deg2Rad = (float)(Math.PI / 180.0);
-        internal const float Rad2Deg = (float)(180.0 / Math.PI);
         public static float Abs(float f) => Math.Abs(f);
         public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
@@ -146,9 +129,8 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public float x { get; set; }
-        public float y { get; set; }
+        /// Only the size is read.
+        public Rect(float x, float y, float width, float height) { this.width = width; this.height = height; }
         public float width { get; set; }
         public float height { get; set; }
     }
@@ -181,7 +163,7 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        static readonly Dictionary<string, int> layers = new Dictionary<string, int> { { "Default", 0 }, { "OpponentDamageable", 8 }, { "OpponentDamager", 9 } };
+        static readonly Dictionary<string, int> layers = new Dictionary<string, int> { { "OpponentDamageable", 8 }, { "OpponentDamager", 9 } };
         public static int NameToLayer(string layerName) => layers.TryGetValue(layerName, out int l) ? l : -1;
     }
 

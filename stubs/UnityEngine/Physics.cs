@@ -10,10 +10,9 @@ namespace UnityEngine
     public class BoxCollider : Collider { }
     public class CapsuleCollider : Collider { }
 
+    /// Collisions don't fire by themselves here.
     public class Collision
     {
-        /// Collisions don't fire by themselves; a driver or test builds one for the other body.
-        public Collision(GameObject gameObject) { this.gameObject = gameObject; }
         public GameObject gameObject { get; }
     }
 

@@ -54,38 +54,27 @@ namespace UnityEngine
         public Vector3 localScale { get { return scale; } set { scale = value; } }
         public Vector3 position
         {
-            get { return parent == null ? localPos : parent.position + Rotate(parent.rotation, Scale(parent.lossyScale, localPos)); }
+            get { return parent == null ? localPos : parent.position + parent.rotation * Scale(parent.lossyScale, localPos); }
             set
             {
                 if (parent == null) { localPos = value; return; }
-                Vector3 s = parent.lossyScale, v = Rotate(Inverse(parent.rotation), value - parent.position);
+                Vector3 s = parent.lossyScale, v = Quaternion.Inverse(parent.rotation) * (value - parent.position);
                 localPos = new Vector3(v.x / s.x, v.y / s.y, v.z / s.z);
             }
         }
         public Quaternion rotation
         {
-            get { return parent == null ? localRot : Multiply(parent.rotation, localRot); }
-            set { localRot = parent == null ? value : Multiply(Inverse(parent.rotation), value); }
+            get { return parent == null ? localRot : Quaternion.Multiply(parent.rotation, localRot); }
+            set { localRot = parent == null ? value : Quaternion.Multiply(Quaternion.Inverse(parent.rotation), value); }
         }
         public Vector3 eulerAngles { get { return ToEuler(rotation); } set { rotation = Quaternion.Euler(value.x, value.y, value.z); } }
         public Vector3 localEulerAngles { get { return ToEuler(localRot); } set { localRot = Quaternion.Euler(value.x, value.y, value.z); } }
-        public Vector3 forward { get { return Rotate(rotation, new Vector3(0, 0, 1)); } set { rotation = Quaternion.LookRotation(value); } }
-        public Vector3 right { get { return Rotate(rotation, new Vector3(1, 0, 0)); } set { forward = Vector3.Cross(value, Vector3.up); } }
-        public Vector3 InverseTransformDirection(Vector3 direction) { return Rotate(Inverse(rotation), direction); }
-        public void Rotate(Vector3 eulerAngles) { localRot = Multiply(localRot, Quaternion.Euler(eulerAngles.x, eulerAngles.y, eulerAngles.z)); }
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } set { forward = Vector3.Cross(value, Vector3.up); } }
+        public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
+        public void Rotate(Vector3 eulerAngles) { localRot = Quaternion.Multiply(localRot, Quaternion.Euler(eulerAngles.x, eulerAngles.y, eulerAngles.z)); }
 
         static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-        static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
-        static Quaternion Multiply(Quaternion a, Quaternion b)
-        {
-            return new Quaternion(a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y, a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
-                a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x, a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-        }
-        static Vector3 Rotate(Quaternion q, Vector3 v)
-        {
-            Quaternion r = Multiply(Multiply(q, new Quaternion(v.x, v.y, v.z, 0)), Inverse(q));
-            return new Vector3(r.x, r.y, r.z);
-        }
         /// <summary>Euler angles in degrees, in Unity's Z-X-Y order, each in [0, 360).</summary>
         static Vector3 ToEuler(Quaternion q)
         {

@@ -31,7 +31,7 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request)
         {
-            if (AdFailedToLoad != null) AdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = "Network Error" });
+            AdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "Network Error" });
         }
 
         public bool IsLoaded() { return false; }

@@ -6,16 +6,11 @@ namespace GooglePlayGames
 {
     public class PlayGamesPlatform
     {
-        static PlayGamesPlatform instance;
-
-        public static PlayGamesPlatform Instance
-        {
-            get { return instance ?? Activate(); }
-        }
+        public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
 
         public static PlayGamesPlatform Activate()
         {
-            return instance ?? (instance = new PlayGamesPlatform());
+            return Instance;
         }
 
         public void ShowAchievementsUI()

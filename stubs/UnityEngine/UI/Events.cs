@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     {
         readonly List<Delegate> calls = new List<Delegate>();
         internal void Add(Delegate call) { calls.Add(call); }
-        internal void Remove(Delegate call) { calls.Remove(call); }
         /// A copy, so listeners may add or remove listeners while the event runs.
         internal Delegate[] Calls => calls.ToArray();
         public void RemoveAllListeners() { calls.Clear(); }
@@ -22,14 +21,12 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { Add(call); }
-        public void RemoveListener(UnityAction call) { Remove(call); }
         public void Invoke() { foreach (Delegate d in Calls) ((UnityAction)d)(); }
     }
 
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
         public void Invoke(T0 arg0) { foreach (Delegate d in Calls) ((UnityAction<T0>)d)(arg0); }
     }
 }

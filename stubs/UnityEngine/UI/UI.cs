@@ -40,10 +40,7 @@ namespace UnityEngine.UI
         public bool showMaskGraphic { get; set; } = true;
     }
 
-    public class GraphicRaycaster : BaseRaycaster
-    {
-        public override int sortOrderPriority => base.sortOrderPriority;
-    }
+    public class GraphicRaycaster : BaseRaycaster { }
 
     public struct Navigation
     {
@@ -83,20 +80,20 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         float m_Value;
-        bool m_WholeNumbers;
-        /// The range is set in the scene (Inspector); 0..1 by default.
-        public float minValue { get; set; } = 0f;
+        /// The range is set in the scene (Inspector): from 0 to maxValue, 1 by default.
         public float maxValue { get; set; } = 1f;
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
-        public virtual float value { get => wholeNumbers ? (float)Math.Round(m_Value) : m_Value; set => Set(value); }
-
-        void Set(float input)
+        public bool wholeNumbers { get; set; }
+        public virtual float value
         {
-            float v = Math.Clamp(input, minValue, maxValue);
-            if (wholeNumbers) v = (float)Math.Round(v);
-            if (m_Value == v) return;
-            m_Value = v;
-            onValueChanged.Invoke(v);
+            get => m_Value;
+            set
+            {
+                float v = Math.Clamp(value, 0f, maxValue);
+                if (wholeNumbers) v = (float)Math.Round(v);
+                if (m_Value == v) return;
+                m_Value = v;
+                onValueChanged.Invoke(v);
+            }
         }
     }
 
