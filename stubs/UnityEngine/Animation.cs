@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: legacy Animation; nothing plays, and a clip is 0 s long unless a test gives it
+// Stand-in for the Unity engine: legacy Animation. Nothing is drawn; a played clip's state runs its time on with
+// the frames until it is stopped or another clip is played, and a clip is 0 s long unless a test or scene gives it
 // the length its asset has.
 using System.Collections.Generic;
 
@@ -9,20 +10,45 @@ namespace UnityEngine
         public float length { get; internal set; }
         public float time { get; set; }
         public float speed { get; set; } = 1f;
+        internal bool playing;
     }
 
     public class Animation : Behaviour
     {
-        readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 
         public AnimationState this[string name] { get { if (!states.TryGetValue(name, out AnimationState s)) states[name] = s = new AnimationState(); return s; } }
-        public bool isPlaying => false;
-        public bool IsPlaying(string name) => false;
-        public bool Play(string animation) => true;
-        public void CrossFade(string animation) { }
-        public void CrossFade(string animation, float fadeLength) { }
+        public bool isPlaying { get { foreach (AnimationState s in states.Values) if (s.playing && s.time < s.length) return true; return false; } }
+        public bool IsPlaying(string name) { return states.TryGetValue(name, out AnimationState s) && s.playing && s.time < s.length; }
+        /// <summary>Starts the clip at time 0 and stops the others; a clip still playing goes on, as in Unity.</summary>
+        public bool Play(string animation)
+        {
+            if (IsPlaying(animation)) return true;
+            Stop();
+            this[animation].playing = true;
+            if (!EngineLoop.animations.Contains(this)) EngineLoop.animations.Add(this);
+            return true;
+        }
+        public void CrossFade(string animation) { Play(animation); }
+        public void CrossFade(string animation, float fadeLength) { Play(animation); }
         public AnimationState CrossFadeQueued(string animation) => this[animation];
         public AnimationState CrossFadeQueued(string animation, float fadeLength) => this[animation];
-        public void Stop() { }
+        /// <summary>Stops every clip and rewinds it, as Unity does.</summary>
+        public void Stop() { foreach (AnimationState s in states.Values) { s.playing = false; s.time = 0; } }
+
+        /// <summary>The player loop's step: a playing state's time runs on by the frame's time at its speed.</summary>
+        internal void Advance()
+        {
+            if (!enabled || !gameObject.activeInHierarchy) return;
+            foreach (AnimationState s in states.Values) if (s.playing) s.time += Time.deltaTime * s.speed;
+        }
+
+        /// <summary>A clone's own states, with the lengths of its original's clips and nothing playing.</summary>
+        internal void CloneStates()
+        {
+            var own = new Dictionary<string, AnimationState>();
+            foreach (KeyValuePair<string, AnimationState> s in states) own[s.Key] = new AnimationState { length = s.Value.length, speed = s.Value.speed };
+            states = own;
+        }
     }
 }

@@ -24,11 +24,12 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Object> toDestroy = new List<Object>();
+        internal static readonly List<Animation> animations = new List<Animation>();
         internal static int? levelToLoad;
         internal static string levelNameToLoad;
 
-        /// <summary>One frame: Start, FixedUpdate, Update, coroutines, LateUpdate, then the destroys and the
-        /// scene load asked for during it.</summary>
+        /// <summary>One frame: Start, FixedUpdate, Update, coroutines, the played animations, LateUpdate, then the
+        /// destroys and the scene load asked for during it.</summary>
         public static void Frame()
         {
             frameCount++;
@@ -46,6 +47,8 @@ namespace UnityEngine
             Send("Update");
             foreach (Coroutine c in coroutines.ToArray()) if (!c.WaitsForFixedUpdate && c.Ready) c.Step();
             coroutines.RemoveAll(c => c.done);
+            animations.RemoveAll(a => a == null);
+            foreach (Animation a in animations) a.Advance();
             Send("LateUpdate");
             foreach (Object o in toDestroy.ToArray()) Object.DestroyImmediate(o);
             toDestroy.Clear();
@@ -102,7 +105,7 @@ namespace UnityEngine
         {
             // Again while an OnDestroy made new objects (a singleton asked for after it was destroyed).
             for (int pass = 0; pass < 3; pass++) foreach (GameObject g in GameObject.AllLive) g.DestroyNow();
-            behaviours.Clear(); coroutines.Clear(); toDestroy.Clear(); errors.Clear();
+            behaviours.Clear(); coroutines.Clear(); toDestroy.Clear(); animations.Clear(); errors.Clear();
             levelToLoad = null; levelNameToLoad = null; quit = false; frameCount = 0;
             Time.time = 0; Time.realtimeSinceStartup = 0; Time.timeScale = 1;
             Application.loadedLevel = 0;

@@ -71,6 +71,7 @@ namespace UnityEngine
                 var nc = (Component)c.MemberwiseClone();
                 nc.go = go; nc.destroyed = false;
                 if (nc is MonoBehaviour mb) mb.ResetLifecycle();
+                else if (nc is Animation a) a.CloneStates();
                 go.components.Add(nc);
                 map[c] = nc;
             }

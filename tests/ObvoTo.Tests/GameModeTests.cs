@@ -39,6 +39,27 @@ public class GameModeTests : LevelScene
     }
 
     [Fact]
+    public void CollectingFromBoxesLevelIsWonByBreakingItsQuestBoxes()
+    {
+        GameManager.SetNormalGame(StageType.Park, 4); // "0#CB|AG#8@20": 20 crystals, a fifth from each quest box broken
+        Add(Prefab("Prefabs/Prop/QuestWoodenBox"), ".", typeof(Animation), typeof(Rigidbody), typeof(BoxCollider), typeof(PropDamageable), typeof(QuestWoodenBox));
+        GameManager gm = Level();
+        Scene("QuestSpawn", "1", "2", "3", "4", "5").tag = "QuestSpawn"; // the scene's box markers
+        EngineLoop.Run(300, () => QuestBoxes().Length == 5);
+        EngineLoop.Run(5);
+        foreach (QuestWoodenBox box in QuestBoxes())
+        {
+            box.Position = new Vector3(1, 0, 1); // landed beside the ranger, as gravity would drop it
+            box.GetComponent<Damageable>().ApplyDamage(gm.Character, 1000, AttackType.Normal);
+        }
+        EngineLoop.Run(300, () => !gm.Playing);
+        Assert.Empty(QuestBoxes());
+        Assert.False(gm.Playing);
+        EngineLoop.Run(200);
+        Assert.True(pm.IsLevelCompleted(StageType.Park, 4));
+    }
+
+    [Fact]
     public void TimedLevelIsLostWhenTimeRunsOutAndTheContinueCostsFiveCoins()
     {
         GameManager.SetNormalGame(StageType.Park, 19);
@@ -94,6 +115,11 @@ public class GameModeTests : LevelScene
         EngineLoop.Run(200);
         Assert.Equal(new[] { strawberries + 1, candies + 1, carrots }, new[] { Held(ItemType.Strawberry), Held(ItemType.Candy), Held(ItemType.Carrot) });
         Assert.InRange(pm.HighScoreTrainingGround, 26 + seconds * 9 / 10 - 3, 26 + seconds); // kills + seconds played
+    }
+
+    static QuestWoodenBox[] QuestBoxes()
+    {
+        return GameObject.AllLive.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<QuestWoodenBox>()).Where(b => b != null).ToArray();
     }
 
     /// <summary>How many of the item the player holds, in the inventory and in storage.</summary>
