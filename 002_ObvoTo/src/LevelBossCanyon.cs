@@ -154,7 +154,7 @@ class LevelBossCanyon : BossMiniGame
 	public override GameEntity[] GetMeleeableEnemies(OwnRanger caller) {
 		GameEntity[] otherEnemies = GetMeleeableEnemies ();
 		GameEntity[] retVal;
-		if (boss.Health > 0 && boss.IsPunchable) {
+		if (boss != null && boss.Health > 0 && boss.IsPunchable) {
 			int length = otherEnemies.Length;
 			retVal = new GameEntity[length + 1];
 			System.Array.Copy (otherEnemies, 0, retVal, 0, length);

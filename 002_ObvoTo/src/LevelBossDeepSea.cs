@@ -193,7 +193,7 @@ internal class LevelBossDeepSea : BossMiniGame
     public override GameEntity[] GetMeleeableEnemies(OwnRanger caller) {
 		GameEntity[] otherEnemies = GetMeleeableEnemies ();
 		GameEntity[] retVal;
-		if (boss.Health > 0) {
+		if (boss != null && boss.Health > 0) {
 			int length = otherEnemies.Length;
 			retVal = new GameEntity[length + 1];
 			System.Array.Copy (otherEnemies, 0, retVal, 0, length);

@@ -728,7 +728,7 @@ class LevelBossPark : BossMiniGame
 		GameEntity[] all;
 
 		// The boss is a melee target only while alive and not invincible, that is, during a stun.
-		if(boss.Health > 0 && !boss.Invincible)
+		if(boss != null && boss.Health > 0 && !boss.Invincible)
 		{
 			int count = sEnemies.Length;
 			all = new GameEntity[count + 1];

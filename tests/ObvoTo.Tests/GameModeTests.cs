@@ -88,6 +88,17 @@ public class GameModeTests : LevelScene
     {
         GameManager.SetBossGame(StageType.Canyon, false);
         GameManager gm = Level();
+        // The special, tapped as soon as the HUD is up: its blow comes before the first wave has spawned the boss.
+        OwnRanger ranger = gm.Character;
+        EngineLoop.Run(2);
+        ranger.SpecialPoint = ranger.Stat.maxSP;
+        Control(gm, "HenshinButton").onClick.Invoke();
+        EngineLoop.Run(60, () => ranger.RangerMode && !ranger.IsStartingRangerMode);
+        Control(gm, "HenshinButton").onClick.Invoke();
+        EngineLoop.Run(90, () => ranger.SpecialPoint == 0);
+        Assert.Null(Object.FindObjectOfType<BossCanyon2>());
+        Assert.Equal((0, 1f), (ranger.SpecialPoint, Time.timeScale));
+        Assert.Empty(EngineLoop.errors);
         EngineLoop.Run(3000, () =>
         {
             var boss = Object.FindObjectOfType<BossCanyon2>();
