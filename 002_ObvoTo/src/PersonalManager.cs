@@ -193,9 +193,10 @@ public class PersonalManager : Singleton<PersonalManager> {
     }
 
     /// <summary>
-    /// Keeps the best stars and the best score of each.
+    /// Keeps the best stars and the best score of each; a stage without a level table (Battle Lab) keeps nothing.
     /// </summary>
     public void FinishLevel(StageType stage, int level, int stars, int score) {
+        if ((int)stage >= STAGE_COUNT) return;
         Keep(d.levelStars[(int)stage], d.levelScores[(int)stage], level, stars, score);
     }
 

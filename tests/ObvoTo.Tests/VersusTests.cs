@@ -58,14 +58,14 @@ public class VersusTests : LevelScene
             foreach (string part in new[] { "/Icon", "/Text" }) Bare(window, "Content/" + group + "/Box" + i + "Button" + part);
     }
 
-    /// <summary>The MainMenu scene, bare, with the persistent managers, the loading gate and the prefabs the Battle
-    /// Lab and gift windows load; runs until the menu has entered.</summary>
+    /// <summary>The persistent managers, the loading gate and the prefabs the Battle Lab and gift windows load, then
+    /// the MainMenu scene, loaded as the game loads it; runs until the menu has entered.</summary>
     void MainMenu()
     {
         LoadingGate.waitGate = false; // statics: no load is under way in a fresh app, nor a return from a level
         NMainMenu.BackToLevel = false;
-        EngineLoop.sceneLoading = (index, name) => loaded = name;
-        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        EngineLoop.sceneLoading = Load;
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>(); // the starting scene's, for LevelWindow's constructor
         Window<ORMessageWindow>("MessageWindow", "MessageText");
         Window<ORWindow>("ChallengeWindow", "MessageText", "YesButton", "CancelButton");
         Window<ORWindow>("BluetoothWindow", "ServerButton", "ClientButton");
@@ -85,8 +85,6 @@ public class VersusTests : LevelScene
         Boxes(win, "NormalGift", 8);
         Boxes(win, "SpecialGift", 2);
 
-        new GameObject("WindowLayer") { tag = "WindowLayer" };
-        new GameObject("PopupLayer") { tag = "Popup" };
         var ui = Bare(new GameObject("UIManager"), "EventSystem").transform.parent.gameObject;
         ui.AddComponent<UIManager>();
         foreach (string part in new[] { "GateLeft", "GateRight" }) Bare(ui, "LoadingGate/" + part, typeof(HorizontalAnimator)).SetActive(false);
@@ -95,10 +93,25 @@ public class VersusTests : LevelScene
         Bare(ui, "LoadingGate/MonitorPanel/TaptoContinue");
         Bare(ui, "LoadingGate/MonitorPanel", typeof(VerticalAnimator));
         Bare(ui, "LoadingGate", typeof(Image), typeof(LoadingGate));
-        new GameObject("UIHelper").AddComponent<UIHelper>();
         new GameObject("SoundManager").AddComponent<SoundManager>();
-        new GameObject("BluetoothManager").AddComponent<BluetoothManager>();
+        Application.LoadLevel("MainMenu");
+        EngineLoop.Run(90);
+    }
 
+    /// <summary>The scene the game loads, bare: the VersusLevel (a level with the two rangers' spawn points) or the
+    /// MainMenu, with its BluetoothManager (kept on loads, until a battle's end destroys it).</summary>
+    void Load(int index, string name)
+    {
+        if ((loaded = name) == "VersusLevel")
+        {
+            LevelObjects(Vector3.zero, 2);
+            return;
+        }
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        new GameObject("WindowLayer") { tag = "WindowLayer" };
+        new GameObject("PopupLayer") { tag = "Popup" };
+        new GameObject("UIHelper").AddComponent<UIHelper>();
+        new GameObject("BluetoothManager").AddComponent<BluetoothManager>();
         var scene = new GameObject("Menu") { tag = "Menu" };
         Bare(scene, "TitlePanel/Text");
         Bare(scene, "TitlePanel", typeof(TitlePanel));
@@ -126,7 +139,6 @@ public class VersusTests : LevelScene
         scene.AddComponent<VersusMenu>();
         scene.AddComponent<GraphicRaycaster>();
         menu = scene.AddComponent<NMainMenu>();
-        EngineLoop.Run(90);
     }
 
     static Transform Content(string window, string path)
@@ -189,33 +201,66 @@ public class VersusTests : LevelScene
         toGame.WriteLine("ready");
         Assert.Equal("ready", Receive());
         Assert.Equal("open gate|" + SystemInfo.deviceUniqueIdentifier, Receive());
-        // The VersusLevel: a level's prefabs and scene, with the two rangers' spawn points.
+        // The VersusLevel's prefabs.
         LevelAssets();
         Window<ORWindow>("BluetoothLoseWindow", "OKButton");
-        EngineLoop.sceneLoading = (index, name) => { if ((loaded = name) == "VersusLevel") LevelObjects(Vector3.zero, 2); };
         toGame.WriteLine("open gate|peer-1");
-        RunUntil(() => loaded != null);
+        RunUntil(() => loaded != "MainMenu");
         Assert.Equal("VersusLevel", loaded);
         Assert.True(GameManager.Versus && GameManager.IsServer && GameManager.IsPlayer1);
-        Assert.Equal(1, PersonalManager.Instance.TotBattleBluetooth);
+        Assert.Equal(PersonalManager.Instance.WinBattleBluetooth + 1, PersonalManager.Instance.TotBattleBluetooth); // all earlier ones won
         Assert.Empty(EngineLoop.errors);
         RunUntil(() => Time.timeScale > 0 && GameManager.Instance.enabled && GameManager.Instance.Character.enabled);
         return Array.Find(GameObject.Find("Rangers").GetComponentsInChildren<OwnRanger>(false), r => r != GameManager.Instance.Character).transform;
     }
 
-    [Fact]
-    public void BattleLabHostAndPeerHandshakeFightAndThePeersFallIsAWinOverANewFriend()
+    /// <summary>Fights until the peer, having moved its ranger, reports its health at 0: the victory window's Continue
+    /// goes back to the menu, which opens the battle reward window; returns its first slot.</summary>
+    Transform Win()
     {
         Transform opponent = Fight();
-        // The peer, player 2, moves its ranger, then reports its health at 0.
         toGame.WriteLine("1#0;0;9|0;0;0|0;0;-1");
         RunUntil(() => opponent.position != new Vector3(0, 0, 10));
         Assert.Equal(new Vector3(0, 0, 9), opponent.position);
         toGame.WriteLine("8#1|0|0");
-        RunUntil(() => VersusMenu.FinishBattle);
-        Assert.Equal(1, PersonalManager.Instance.WinBattleBluetooth);
-        Assert.Equal(1, PersonalManager.Instance.countEnemy());
-        Assert.DoesNotContain(EngineLoop.errors, e => e.StackTrace.Contains("Versus"));
+        Transform next = null;
+        RunUntil(() => (next = UnityEngine.Object.FindObjectOfType<VictoryWindow>()?.transform.Find("Content/ContinueButton")) != null
+            && next.gameObject.activeInHierarchy);
+        Assert.Empty(EngineLoop.errors);
+        next.GetComponent<Button>().onClick.Invoke();
+        RunUntil(() => GameObject.Find("BluetoothWinWindow(Clone)") != null);
+        Assert.Equal("MainMenu", loaded);
+        return Content("BluetoothWinWindow", "NormalGift/Box0Button");
+    }
+
+    [Fact]
+    public void BattleLabWinOverANewFriendGoesFromTheVictoryWindowToItsRewardSlotCreditedOnceAndTheSameFriendAddsNone()
+    {
+        Transform slot = Win();
+        Assert.Equal((1, 1), (PersonalManager.Instance.WinBattleBluetooth, PersonalManager.Instance.countEnemy()));
+        Text label = slot.Find("Text").GetComponent<Text>();
+        Assert.Equal("CLAIM", label.text);
+        Assert.Equal("2 WIN", Content("BluetoothWinWindow", "NormalGift/Box1Button/Text").GetComponent<Text>().text);
+
+        slot.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("Congratulations! You got Strawberry", Message());
+        Assert.Equal("CLAIMED", label.text);
+        Assert.False(slot.GetComponent<Button>().interactable);
+        Item food = Assert.Single(PersonalManager.Instance.GetStorageItems());
+        Assert.Equal((ItemType.Strawberry, 1), (food.Type, food.Quantity));
+        Assert.Empty(EngineLoop.errors);
+        PersonalManager.Instance.Save();
+
+        // After a restart, a second win over the same friend.
+        Restart();
+        peer.Close();
+        slot = Win();
+        Assert.Equal((2, 1), (PersonalManager.Instance.WinBattleBluetooth, PersonalManager.Instance.countEnemy()));
+        slot.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("CLAIMED", slot.Find("Text").GetComponent<Text>().text);
+        Assert.Equal("2 WIN", Content("BluetoothWinWindow", "NormalGift/Box1Button/Text").GetComponent<Text>().text);
+        Assert.Equal(1, Assert.Single(PersonalManager.Instance.GetStorageItems()).Quantity);
+        Assert.Empty(EngineLoop.errors);
     }
 
     [Fact]
@@ -229,7 +274,7 @@ public class VersusTests : LevelScene
         Assert.Equal("MainMenu", loaded);
         Assert.Equal(0, PersonalManager.Instance.WinBattleBluetooth);
         Assert.Equal(0, PersonalManager.Instance.countEnemy());
-        Assert.DoesNotContain(EngineLoop.errors, e => e.StackTrace.Contains("Versus"));
+        Assert.Empty(EngineLoop.errors);
     }
 
     [Fact]
@@ -242,38 +287,6 @@ public class VersusTests : LevelScene
         Assert.Equal("Can't connect!\nPlease use the same game version on the other device.", Message());
         Assert.Null(GameObject.Find("ChallengeWindow(Clone)"));
     }
-
-    [Fact]
-    public void AWinOverANewFriendOpensItsRewardSlotCreditedOnceAndTheSameFriendAddsNone()
-    {
-        // The battle's end as VersusGameplay records a win, against the peer's device id.
-        Assert.False(PersonalManager.Instance.hasBattle("peer-1"));
-        VersusMenu.FinishBattle = true;
-        MainMenu();
-        Transform slot = Content("BluetoothWinWindow", "NormalGift/Box0Button");
-        Text label = slot.Find("Text").GetComponent<Text>();
-        Assert.Equal("CLAIM", label.text);
-        Assert.Equal("2 WIN", Content("BluetoothWinWindow", "NormalGift/Box1Button/Text").GetComponent<Text>().text);
-
-        slot.GetComponent<Button>().onClick.Invoke();
-        Assert.Equal("Congratulations! You got Strawberry", Message());
-        Assert.Equal("CLAIMED", label.text);
-        Assert.False(slot.GetComponent<Button>().interactable);
-        Item food = Assert.Single(PersonalManager.Instance.GetStorageItems());
-        Assert.Equal((ItemType.Strawberry, 1), (food.Type, food.Quantity));
-        PersonalManager.Instance.Save();
-
-        Restart();
-        Assert.True(PersonalManager.Instance.hasBattle("peer-1"));
-        VersusMenu.FinishBattle = true;
-        MainMenu();
-        Click("BluetoothWinWindow", "NormalGift/Box0Button");
-        Assert.Equal("CLAIMED", Content("BluetoothWinWindow", "NormalGift/Box0Button/Text").GetComponent<Text>().text);
-        Assert.Equal("2 WIN", Content("BluetoothWinWindow", "NormalGift/Box1Button/Text").GetComponent<Text>().text);
-        Assert.Equal(1, Assert.Single(PersonalManager.Instance.GetStorageItems()).Quantity);
-        Assert.Empty(EngineLoop.errors);
-    }
-
 
     public override void Dispose()
     {
