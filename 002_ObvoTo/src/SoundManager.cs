@@ -304,6 +304,11 @@ internal sealed class SoundManager : MonoBehaviour
 		bgmMute = mute;
 		// The flag is kept separately from the source so that mute can be reported and copied.
 		bgmAudio.mute = bgmMute;
+		// A volume set while muted is applied as the sound comes back.
+		if (!bgmMute)
+		{
+			bgmAudio.volume = bgmVolume;
+		}
 	}
 
 	/// <summary>
@@ -338,6 +343,11 @@ internal sealed class SoundManager : MonoBehaviour
 		{
 			ambienceAudio.mute = sfxMute;
 		}
+
+		if (!sfxMute)
+		{
+			SetAllSFXVolume(sfxVolume);
+		}
 	}
 
 	/// <summary>
@@ -352,6 +362,11 @@ internal sealed class SoundManager : MonoBehaviour
 		{
 			if (audio != null)
 				audio.mute = vaMute;
+		}
+
+		if (!vaMute)
+		{
+			SetAllVAVolume(vaVolume);
 		}
 	}
 
@@ -372,7 +387,7 @@ internal sealed class SoundManager : MonoBehaviour
 	public static void SetBGMVolume(int vol)
 	{
 		// This maps 0-10 to 0-1, so 7 gives 0.7; the 10f divisor avoids integer division (7 / 10
-		// would be 0). While muted only the stored value changes.
+		// would be 0). While muted only the stored value changes; MuteBGM applies it on unmuting.
 		bgmVolume = vol / 10f;
 		if (!bgmMute)
 		{
@@ -387,7 +402,7 @@ internal sealed class SoundManager : MonoBehaviour
 	public static void SetSFXVolume(int vol)
 	{
 		// Same mapping as BGM. While muted the channels keep their old volume and only sfxVolume
-		// changes.
+		// changes, until MuteSFX applies it on unmuting.
 		sfxVolume = vol / 10f;
 		if (!sfxMute)
 		{

@@ -53,6 +53,16 @@ public class MetaScreenTests : EngineTest
         Assert.Equal((false, true), (GameSettings.Bgm, SoundManager.IsBGMMute));
         Assert.True(panel.Find("AudioPanel/BGMPanel/BGMButton/OffIcon").gameObject.activeSelf);
         Assert.False(panel.Find("AudioPanel/BGMPanel/Panel/IncrementButton").GetComponent<Button>().interactable);
+        // A volume moved while its sound is off plays once the sound is back on.
+        panel.Find("AudioPanel/BGMPanel/Panel/VolumeSlider").GetComponent<Slider>().value = 9;
+        Click(panel, "AudioPanel/BGMPanel/BGMButton");
+        Assert.Equal((false, 0.9f), (SoundManager.IsBGMMute, GameObject.Find("Sound Manager/BGM Manager").GetComponent<AudioSource>().volume));
+        Click(panel, "AudioPanel/SFXPanel/SFXButton");
+        panel.Find("AudioPanel/SFXPanel/Panel/VolumeSlider").GetComponent<Slider>().value = 3;
+        Click(panel, "AudioPanel/SFXPanel/SFXButton");
+        AudioSource[] channels = GameObject.Find("Sound Manager/SFX Manager").GetComponentsInChildren<AudioSource>(true);
+        Assert.NotEmpty(channels);
+        Assert.All(channels, c => Assert.Equal(0.3f, c.volume));
 
         panel.Find("GameSettings/EnemyHPToggle").GetComponent<Toggle>().isOn = false;
         Assert.Equal((false, false), (GameSettings.EnemyHP, GameManager.ShowEnemyHP));
@@ -127,7 +137,7 @@ public class MetaScreenTests : EngineTest
         {
             string path = "Content/SettingsPanel/AudioPanel/" + channel + "Panel/";
             At<Transform>(window, path + channel + "Button/OffIcon");
-            At<Button>(window, path + channel + "Button");
+            At<ButtonSFX>(window, path + channel + "Button");
             At<Slider>(window, path + "Panel/VolumeSlider").maxValue = 10;
             At<RepeatButton>(window, path + "Panel/IncrementButton", path + "Panel/DecrementButton");
         }
