@@ -530,7 +530,8 @@ public abstract class OwnRanger : GameEntity, ISpeaker {
 	}
 
 	/// <summary>
-	/// Punch or gun; not in ranger mode, which fights by its super combos.
+	/// Punch or gun; not in ranger mode, which fights by its super combos. A punch combo under way stops for the new
+	/// weapon's idle, as its state would end in the punch idle.
 	/// </summary>
 	internal void SwapWeapon() {
 		if(rangerMode) return;
@@ -538,7 +539,7 @@ public abstract class OwnRanger : GameEntity, ISpeaker {
 		SoundManager.PlaySFX("SwapToGun");
 		if(OnWeaponSwapped != null) OnWeaponSwapped(usingGun);
 		State<OwnRanger> s = stateMachine.CurrentState;
-		if(s == RangerIdleState.Instance || s == RangerRunState.Instance || s == gunIdleState || s == gunRunState) {
+		if(s == RangerIdleState.Instance || s == RangerRunState.Instance || s == gunIdleState || s == gunRunState || s == comboState || s == comboDashState) {
 			stateMachine.ChangeState(IdleState);
 		}
 	}

@@ -64,7 +64,14 @@ public class RangerTests : LevelScene
         int noAmmo = 0;
         r.OnNoAmmo += () => noAmmo++;
         r.AddAmmo(2);
+        // The swap made during a punch combo, the attack button still held.
+        var attack = Gui("Control/AttackButton").GetComponent<RepeatButton>();
+        var touch = new UnityEngine.EventSystems.PointerEventData();
+        attack.OnPointerDown(touch);
+        EngineLoop.Run(10, () => r.GetFSM().CurrentState == r.ComboState);
+        Assert.Same(r.ComboState, r.GetFSM().CurrentState);
         Gui("Control/BottomRightPanel/SwapWeaponButton").GetComponent<Button>().onClick.Invoke();
+        attack.OnPointerUp(touch);
         Assert.True(r.UsingGun);
         var trigger = Gui("Control/GunJoystick").GetComponent<RepeatAdapter>();
         trigger.OnPointerDown(null);
