@@ -71,12 +71,11 @@ public class BoredAnemon : EnemySummoner {
 
     private IEnumerator CheckSlave(int spawnID) {
         // After one frame, this polls until the slave's object is deactivated, then frees its slot
-        // and count.
+        // and count. The slave's death itself is reported by its own StartDie.
         yield return null;
         while (enemySlaves[spawnID].gameObject.activeSelf) {
             yield return null;
         }
-        gameManager.NotifyEnemyDead(enemySlaves[spawnID]);
         enemySlaves[spawnID] = null;
         --slaveCount;
     }

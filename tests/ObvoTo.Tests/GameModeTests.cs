@@ -60,6 +60,27 @@ public class GameModeTests : LevelScene
     }
 
     [Fact]
+    public void AFishTheAnemoneSummonedCountsOneKillAndFreesItsSlot()
+    {
+        GameManager.SetNormalGame(StageType.DeepSea, 3); // "1#K|AG#50": an anemone and endless fish, 50 kills within 75 s
+        Enemy("BoredAnemon", typeof(BoredAnemon), typeof(EnemyDamageable));
+        Resources.Load<Animation>("Prefabs/Enemy/BoredAnemon")["Summon"].length = 1.5f; // as its clip has it
+        Enemy("BoredFish", typeof(BoredFish), typeof(EnemyDamageable), "ArmaDeIkan/Base/Body1/Neck/Head/EAttackTrigger", typeof(BoxCollider));
+        Enemy("BoredClam", typeof(BoredClam), typeof(EnemyDamageable), "ArmaDeKerang/Body/EAttackTrigger", typeof(BoxCollider));
+        GameManager gm = Level();
+        BoredAnemon anemone = null;
+        EngineLoop.Run(900, () => (anemone = gm.GetActiveEnemies().OfType<BoredAnemon>().FirstOrDefault()) != null && anemone.EnemySlaves[0] != null);
+        Enemy fish = anemone.EnemySlaves[0];
+        EngineLoop.Run(60, () => !fish.Invincible);
+        fish.GetComponent<Damageable>().ApplyDamage(gm.Character, 100000, AttackType.Normal);
+        EngineLoop.Run(300, () => !fish.gameObject.activeSelf);
+        EngineLoop.Run(5);
+        Assert.Equal("- Kill 50 Boredoms (1/50)", Text(gm.PlayGUI, "HUD/MissionPanel/Text"));
+        Assert.DoesNotContain(fish, anemone.EnemySlaves);
+        Assert.Empty(EngineLoop.errors);
+    }
+
+    [Fact]
     public void TimedLevelIsLostWhenTimeRunsOutAndTheContinueCostsFiveCoins()
     {
         GameManager.SetNormalGame(StageType.Park, 19);
