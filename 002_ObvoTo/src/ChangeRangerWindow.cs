@@ -365,10 +365,9 @@ internal class ChangeRangerWindow : ORWindow
 
     private void UpdateCrystalCost()
     {
-        // Keeping the default ranger costs nothing; any other selected ranger keeps its rent price
-        // as the current cost.
-        var isDefault = (SelectedRanger.Equals(DefaultRanger));
-        if (isDefault)
+        // Keeping an available ranger (the default or an unlocked one) costs nothing; a rented
+        // ranger keeps its rent price as the current cost.
+        if (IsRangerAvailable(SelectedRanger))
             ResetCrystalCost();
         else
             crystalCost = rentPrices[(int)SelectedRanger];

@@ -124,11 +124,39 @@ public class StoreTests : EngineTest
         Click(changed, "Content/OKButton");
         EngineLoop.Run(20);
         Assert.True(levelWindow.IsVisible, "closing the change reopens the level window");
+        // Closing another ranger's offer keeps the rented ranger's pending price.
+        Click(levelWindow, "Content/RangerPanel/ChangeButton");
+        EngineLoop.Run(5);
+        var rangers = Object.FindObjectOfType<ChangeRangerWindow>();
+        Click(rangers, "Content/Item2/SelectButton");
+        Click(offer, "CloseButton");
+        Click(rangers, "CloseButton");
+        EngineLoop.Run(20);
         Click(levelWindow, "Content/GoButton");
         Assert.Equal(100, pm.Crystals);
         Assert.Equal(4, pm.Energy);
         Assert.False(pm.IsRangerUnlocked(RangerType.Tako));
         Assert.Equal(1, pm.UseRangerCrystalCount);
+
+        // An owned ranger is kept for free, also after another's rent couldn't be paid.
+        pm.UnlockRanger(RangerType.Pinat);
+        EngineLoop.Run(20);
+        levels.GetComponentInChildren<LevelButton>().GetComponent<Button>().onClick.Invoke();
+        Click(levelWindow, "Content/RangerPanel/ChangeButton");
+        EngineLoop.Run(5);
+        Click(rangers, "Content/Item1/SelectButton");
+        Click(changed, "Content/OKButton");
+        EngineLoop.Run(20);
+        Click(levelWindow, "Content/RangerPanel/ChangeButton");
+        EngineLoop.Run(5);
+        Click(rangers, "Content/Item2/SelectButton");
+        Click(offer, "Content/UseCrystalButton");
+        Assert.Equal("You don't have enough crystals!", Message());
+        Click(Object.FindObjectOfType<ORMessageWindow>(), "CloseButton");
+        Click(rangers, "CloseButton");
+        EngineLoop.Run(20);
+        Click(levelWindow, "Content/GoButton");
+        Assert.Equal((100, 3), (pm.Crystals, pm.Energy));
         Assert.Empty(EngineLoop.errors);
     }
 }
