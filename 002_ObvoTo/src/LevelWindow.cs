@@ -447,6 +447,7 @@ class LevelWindow : ORWindow
                 var obj = UIManager.CreateUI("Window/BuyInventorySlotWindow");
                 buyInventorySlotWindow = obj.GetComponent<BuyInventorySlotWindow>();
                 buyInventorySlotWindow.InitIAP(gameIAP, iapManager);
+                iapManager.OnPurchased += AddBoughtSlots;
                 UIManager.RegisterPopupWindow(buyInventorySlotWindow);
             }
 
@@ -461,5 +462,33 @@ class LevelWindow : ORWindow
     private void CancelRequest()
     {
         cancelRequest = true;
+    }
+
+    /// <summary>
+    /// Runs on every store purchase once the slot window exists. Builds, empty, the slots bought
+    /// since, keeping the add button last until all five are owned.
+    /// </summary>
+    private void AddBoughtSlots(string productID)
+    {
+        var slotCount = PersonalManager.Instance.InventorySlotCount;
+        for (var i = 0; i < slotCount; i++)
+        {
+            if (defaultImgObjects[i] == null)
+            {
+                AddInventorySlot(i);
+                slotImages[i].gameObject.SetActive(false);
+                slotCountPanels[i].SetActive(false);
+            }
+        }
+        if (slotCount < 5)
+            addInventoryObj.transform.SetAsLastSibling();
+        else if (addInventoryObj != null)
+            Destroy(addInventoryObj);
+    }
+
+    protected override void OnDestroy()
+    {
+        if (buyInventorySlotWindow != null)
+            iapManager.OnPurchased -= AddBoughtSlots;
     }
 }

@@ -94,6 +94,24 @@ public class MenuTests : EngineTest
         EngineLoop.Run(5);
         Assert.Equal("Purchase Success.", MessageText());
         Assert.Equal(3, pm.InventorySlotCount);
+        // The open window gains the slot at once, before its add button; at five slots that button is gone.
+        Func<string[]> buttons = () => Enumerable.Range(0, slots.childCount).Select(i => slots.GetChild(i).name.Substring(0, 4)).ToArray();
+        Assert.Equal(new[] { "Menu", "Menu", "Menu", "AddI" }, buttons());
+        BillingStore.Paid = true;
+        try { for (int i = 0; i < 2; i++) { Message().Close(); EngineLoop.Run(30); buyNext.onClick.Invoke(); EngineLoop.Run(5); } }
+        finally { BillingStore.Paid = false; }
+        Assert.Equal(Enumerable.Repeat("Menu", 5), buttons());
+        // A new slot takes an item.
+        Message().Close();
+        EngineLoop.Run(30);
+        GameObject.Find("BuyInventorySlotWindow(Clone)").GetComponent<BuyInventorySlotWindow>().Close();
+        EngineLoop.Run(30);
+        pm.AddStorageItem(ItemType.Carrot, 2);
+        slots.GetChild(4).GetComponent<Button>().onClick.Invoke();
+        EngineLoop.Run(60);
+        Click(GameObject.Find("StorageWindow(Clone)").transform, "Content/Mask/ContentPane/StorageGridPanel(Clone)/StorageButton(Clone)");
+        Assert.Equal((ItemType.Carrot, 2), (pm.GetInventoryItems()[4].Type, pm.GetInventoryItems()[4].Quantity));
+        Assert.Equal("2", Text(slots.GetChild(4), "CountPanel/CountText"));
         Assert.Empty(EngineLoop.errors);
     }
 
