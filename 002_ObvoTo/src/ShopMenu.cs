@@ -71,7 +71,7 @@ public class ShopMenu : ORMenu {
     };
     int[][] boxRewardRates = new int[][] {
         new int[] { 10, 25, 35, 25, 5 },
-        new int[] { 40, 40, 10, 5, 5 },
+        new int[] { 40, 40, 10, 10 },
         new int[] { 20, 20, 30, 15, 15 }
     };
 

@@ -55,13 +55,32 @@ public class ShopTests : EngineTest
         EngineLoop.Run(3);
         Object.FindObjectOfType<GridButton>().GetComponent<Button>().onClick.Invoke();
         Click(GameObject.Find("OpenBoxLayer(Clone)"), "MessagePanel/OpenButton");
-        EngineLoop.Run(30);
+        EngineLoop.Run(45);
 
         Assert.Empty(pm.GetStorageBoxes());
         Item reward = Assert.Single(pm.GetStorageItems());
         Assert.Contains((reward.Type, reward.Quantity), new[] {
             (ItemType.Strawberry, 2), (ItemType.Strawberry, 3), (ItemType.Carrot, 1), (ItemType.Carrot, 2), (ItemType.Banana, 1) });
         Assert.Empty(EngineLoop.errors);
+
+        // Every roll of the Silver box names one of its rewards; 200 opens miss a given 5% of rolls once in 30,000 runs.
+        pm.AddStorageItem(ItemType.Box + 1, 200);
+        for (int n = 199; n >= 0; n--)
+        {
+            // The reward leaves storage before the click that closes it rebuilds the list, so the box is its only button.
+            pm.UseStorageItem(pm.GetStorageItems()[0]);
+            Input.mouseButtonsDown[0] = true;
+            EngineLoop.Frame();
+            Input.mouseButtonsDown[0] = false;
+            EngineLoop.Run(3);
+            Object.FindObjectOfType<GridButton>().GetComponent<Button>().onClick.Invoke();
+            Click(GameObject.Find("OpenBoxLayer(Clone)"), "MessagePanel/OpenButton");
+            EngineLoop.Run(45);
+            Assert.Empty(EngineLoop.errors);
+            reward = Assert.Single(pm.GetStorageItems());
+            Assert.Contains((reward.Type, reward.Quantity), new[] { (ItemType.Strawberry, 5), (ItemType.Carrot, 2), (ItemType.Candy, 1), (ItemType.Banana, 2) });
+            Assert.Equal(n, pm.GetStorageBoxes().Sum(b => b.Quantity));
+        }
     }
 
     static string Message() { return Text(Object.FindObjectOfType<MessageWindow>().gameObject, "Content/MessageText"); }
@@ -89,11 +108,14 @@ public class ShopTests : EngineTest
         layer.AddComponent<Canvas>();
         At<Text>(layer, "MessagePanel/Text");
         At<Button>(layer, "MessagePanel/OpenButton", "MessagePanel/CancelButton");
-        GameObject box = Prefab("Prefabs/Display/Boxes/" + ItemType.Box);
-        box.AddComponent<DisplayModel>();
-        box.AddComponent<MysteriousBox>();
-        box.AddComponent<Animation>();
-        foreach (ItemType t in new[] { ItemType.Strawberry, ItemType.Carrot, ItemType.Banana, ItemType.Melon })
+        foreach (ItemType b in new[] { ItemType.Box, ItemType.Box + 1 })
+        {
+            GameObject box = Prefab("Prefabs/Display/Boxes/" + b);
+            box.AddComponent<DisplayModel>();
+            box.AddComponent<MysteriousBox>();
+            box.AddComponent<Animation>();
+        }
+        foreach (ItemType t in new[] { ItemType.Strawberry, ItemType.Carrot, ItemType.Banana, ItemType.Melon, ItemType.Candy })
             Prefab("Prefabs/Display/RecoveryItems/" + t).AddComponent<DisplayModel>();
 
         var shop = new GameObject("ShopMenu");
