@@ -85,6 +85,9 @@ public class CrystalCoinPanel : MonoBehaviour {
         }
         UIManager.HidePopup();
         if (iapManager.Success) {
+            // Shows the balance a purchase credits; removed first so that it is added once.
+            iapManager.OnPurchased -= OnPurchased;
+            iapManager.OnPurchased += OnPurchased;
             if (isCrystal) {
                 if (buyCrystalWindow == null) {
                     GameObject go = UIManager.CreateUI("Window/BuyCrystalWindow");
@@ -109,6 +112,16 @@ public class CrystalCoinPanel : MonoBehaviour {
 
     private void CancelRequest() {
         cancelRequest = true;
+    }
+
+    private void OnPurchased(string productID) {
+        UpdateCrystalCoin();
+    }
+
+    private void OnDestroy() {
+        if (iapManager != null) {
+            iapManager.OnPurchased -= OnPurchased;
+        }
     }
 
     public bool CloseBuyWindow() {

@@ -68,6 +68,7 @@ public class StoreTests : EngineTest
         EngineLoop.Run(10);
         Assert.Equal("Purchase Success.", Message());
         Assert.Equal(500, PersonalManager.Instance.Crystals);
+        Assert.Equal("500", Text(panel, "CrystalLabel/Text"));
         Restart();
         Assert.Equal(500, PersonalManager.Instance.Crystals);
         Assert.Empty(EngineLoop.errors);
