@@ -34,9 +34,9 @@ public static class EnergyManager {
 
     /// <summary>
     /// Loads the pool on first use, and again once the engine has restarted, then adds what regenerated
-    /// meanwhile.
+    /// meanwhile. PersonalManager calls it as it loads the profile, before any screen reads its Energy.
     /// </summary>
-    private static void Init() {
+    public static void Init() {
         if (ticker != null) return;
         startMillis = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - (long)(Time.realtimeSinceStartup * 1000);
         app = new AndroidEnergyApp();

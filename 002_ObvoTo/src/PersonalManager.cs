@@ -82,6 +82,7 @@ public class PersonalManager : Singleton<PersonalManager> {
         name = "PersonalManager";
         string json = PlayerPrefs.GetString(KEY, null);
         d = json == null ? new Data() : JsonMapper.ToObject<Data>(json);
+        EnergyManager.Init();
     }
 
     private void OnApplicationPause(bool paused) {

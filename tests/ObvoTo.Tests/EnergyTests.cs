@@ -23,6 +23,15 @@ public class EnergyTests : EngineTest
         Assert.Equal(5, pm.Energy);
         Assert.Equal(0, EnergyManager.Seconds);
         Assert.Empty(EngineLoop.errors);
+
+        // Closed at 2, the last increment saved 25 minutes before: the two regained meanwhile show at the start.
+        for (int i = 0; i < 3; i++) Spend();
+        pm.Save();
+        Restart();
+        PlayerPrefs.SetString("UnityEnergyApp.lastIncrementTime", (System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 25 * 60000).ToString());
+        panel = Panel();
+        Assert.Equal(("4", "05:00"), Shown(panel));
+        Assert.Equal(4, PersonalManager.Instance.Energy);
     }
 
     [Fact]
