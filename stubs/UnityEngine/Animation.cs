@@ -10,22 +10,23 @@ namespace UnityEngine
         public float length { get; internal set; }
         public float time { get; set; }
         public float speed { get; set; } = 1f;
-        internal bool playing;
     }
 
     public class Animation : Behaviour
     {
         Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        /// <summary>The clip played last, whose time runs on; null once stopped.</summary>
+        AnimationState current;
 
         public AnimationState this[string name] { get { if (!states.TryGetValue(name, out AnimationState s)) states[name] = s = new AnimationState(); return s; } }
-        public bool isPlaying { get { foreach (AnimationState s in states.Values) if (s.playing && s.time < s.length) return true; return false; } }
-        public bool IsPlaying(string name) { return states.TryGetValue(name, out AnimationState s) && s.playing && s.time < s.length; }
+        public bool isPlaying => current != null && current.time < current.length;
+        public bool IsPlaying(string name) => isPlaying && current == this[name];
         /// <summary>Starts the clip at time 0 and stops the others; a clip still playing goes on, as in Unity.</summary>
         public bool Play(string animation)
         {
             if (IsPlaying(animation)) return true;
             Stop();
-            this[animation].playing = true;
+            current = this[animation];
             if (!EngineLoop.animations.Contains(this)) EngineLoop.animations.Add(this);
             return true;
         }
@@ -34,13 +35,12 @@ namespace UnityEngine
         public AnimationState CrossFadeQueued(string animation) => this[animation];
         public AnimationState CrossFadeQueued(string animation, float fadeLength) => this[animation];
         /// <summary>Stops every clip and rewinds it, as Unity does.</summary>
-        public void Stop() { foreach (AnimationState s in states.Values) { s.playing = false; s.time = 0; } }
+        public void Stop() { foreach (AnimationState s in states.Values) s.time = 0; current = null; }
 
-        /// <summary>The player loop's step: a playing state's time runs on by the frame's time at its speed.</summary>
+        /// <summary>The player loop's step: the played clip's time runs on by the frame's time at its speed.</summary>
         internal void Advance()
         {
-            if (!enabled || !gameObject.activeInHierarchy) return;
-            foreach (AnimationState s in states.Values) if (s.playing) s.time += Time.deltaTime * s.speed;
+            if (current != null && enabled && gameObject.activeInHierarchy) current.time += Time.deltaTime * current.speed;
         }
 
         /// <summary>A clone's own states, with the lengths of its original's clips and nothing playing.</summary>
@@ -49,6 +49,7 @@ namespace UnityEngine
             var own = new Dictionary<string, AnimationState>();
             foreach (KeyValuePair<string, AnimationState> s in states) own[s.Key] = new AnimationState { length = s.Value.length, speed = s.Value.speed };
             states = own;
+            current = null;
         }
     }
 }
