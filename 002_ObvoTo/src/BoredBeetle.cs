@@ -76,7 +76,7 @@ public class BoredBeetle : EnemyRange {
         
         enemyAnimation.Play("PreCharge");
         AnimationState preCharge = enemyAnimation["PreCharge"];
-        while (preCharge.time < preCharge.length) {
+        while (enemyAnimation.IsPlaying("PreCharge") && preCharge.time < preCharge.length) {
             yield return null;
         }
 
