@@ -422,6 +422,9 @@ public class BossJungle2 : EnemyBoss {
 	
 	private void OnCollisionExit(Collision c) {
 		GameObject go = c.gameObject;
+		if(!go.CompareTag(Tags.FINISH)) {
+			return;
+		}
 		Transform finishTrans = go.transform;
 		Vector3 finishForward = finishTrans.forward;
 		// front
