@@ -113,7 +113,7 @@ public class BotComboState : State<RangerBot> {
                 if (nextComboIdx == chainCombos.Length) {
                     maxComboTime += MAX_COMBO_DELAY;
                     nextComboIdx = 0;
-                } else {
+                } else if (chained) {
                     elapsedTime = 0;
                 }
             }
