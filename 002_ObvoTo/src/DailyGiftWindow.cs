@@ -90,9 +90,8 @@ internal class DailyGiftWindow : ORWindow {
 	}
 	
 	private bool IsNextDate(System.DateTime now) {
-		// True when any of day, month or year is greater than the last stored value. Each part is
-		// compared on its own.
-		return now.Day > lastDay || now.Month > lastMonth || now.Year > lastYear;
+		// True when no date is stored yet or today is later than the last stored date.
+		return lastYear <= 0 || now > new System.DateTime(lastYear, lastMonth, lastDay);
 	}
 	
 	/// <summary>

@@ -38,6 +38,14 @@ public class ProfileTests : EngineTest
         Assert.Equal(3, pm.DailyClaimed);
         Assert.Equal(new[] { ItemType.Strawberry, ItemType.Carrot, ItemType.Candy }, pm.GetStorageItems().Select(i => i.Type));
 
+        // A stored date later than today (the clock set back) opens no new day.
+        LastChecked(new DateTime(DateTime.Today.Year + 1, 1, 1));
+        UIManager.ShowWindow(window);
+        EngineLoop.Run(10);
+        Assert.Equal(5, pm.DailyDay);
+        Click(window.gameObject, "CloseButton");
+        EngineLoop.Run(10);
+
         // Past the 20th day the track starts again, every gift hidden but today's.
         LastChecked(DateTime.Today.AddDays(-15));
         UIManager.ShowWindow(window);
