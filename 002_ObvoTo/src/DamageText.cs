@@ -136,6 +136,7 @@ public class DamageText : MonoBehaviour {
     /// </summary>
     private IEnumerator CShow () {
         text.fontSize = normalSize;
+        text.CrossFadeAlpha (1f, 0f, false);
         StartCoroutine (CMoveUp (focusSpeed, 0.05f));
         yield return StartCoroutine (CResize (focusSize, 0.05f));
 
@@ -150,6 +151,7 @@ public class DamageText : MonoBehaviour {
 
     private IEnumerator CShow (Transform target) {
         text.fontSize = normalSize;
+        text.CrossFadeAlpha (1f, 0f, false);
         StartCoroutine (CMoveUp (target, focusSpeed, 0.05f));
         yield return StartCoroutine (CResize (focusSize, 0.05f));
 
