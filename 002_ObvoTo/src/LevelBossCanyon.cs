@@ -95,7 +95,7 @@ class LevelBossCanyon : BossMiniGame
 		// Int overload: 1 to 3 porcupines.
 		int borerinasCount = Random.Range (1, 4);
 
-		if (ActiveEnemyCount + borerinasCount == maxEnemyCount) {
+		if (ActiveEnemyCount + borerinasCount > maxEnemyCount) {
 			return;
 		}
 
