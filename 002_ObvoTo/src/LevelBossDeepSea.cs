@@ -120,6 +120,7 @@ internal class LevelBossDeepSea : BossMiniGame
         float t = 0;
         while (time < 1f) {
             yield return null;
+            if (!droppedTiles.Contains(groundTransform)) yield break;
             float delta = Time.deltaTime;
             if (delta > 0) {
                 // 시간 증가는 delta 시간에만 비례하도록 한다
@@ -148,6 +149,7 @@ internal class LevelBossDeepSea : BossMiniGame
         // before it is hidden.
         while (time < dur) {
             yield return null;
+            if (!droppedTiles.Contains(groundTransform)) yield break;
             time += Time.deltaTime;
             pos.y += time;
 			groundTransform.position = pos;
