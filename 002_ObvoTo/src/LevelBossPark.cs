@@ -254,8 +254,8 @@ class LevelBossPark : BossMiniGame
 								maxExclusive = columnGroups.Length;
 						}
 
-						// The modulo keeps the lane below maxExclusive.
-						int lane = Random.Range(min, maxExclusive * 10) % maxExclusive;
+						// The lane is drawn from min up to, but not including, maxExclusive.
+						int lane = Random.Range(min, maxExclusive);
 
 						// A hit on the ranger's own column is moved to one side of it.
 						if(lane == rangerColumn)
@@ -521,6 +521,9 @@ class LevelBossPark : BossMiniGame
 
 		boss.DoStun();
 
+		// OnPhaseEnded may overwrite this with the sentinel, which ends the stun at once.
+		stunTime = 10f;
+
 		boss.Invincible = false;
 
 		bossAnim.CrossFade("Awake", 0.1f);
@@ -529,8 +532,6 @@ class LevelBossPark : BossMiniGame
 		
 		bossAnim.CrossFadeQueued("Stun");
 
-		// OnPhaseEnded may overwrite this with the sentinel, which ends the stun at once.
-		stunTime = 10f;
 		yield return null;
 		
 		while(stunTime > 0f)
