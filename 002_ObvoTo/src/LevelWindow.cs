@@ -41,7 +41,7 @@ class LevelWindow : ORWindow
     private RangerType selectedRanger;
     private GameObject[] rangerObjects;
     private Sprite[] rangerNameSprites;
-    private readonly Vector3 rangerPos;
+    private Vector3 rangerPos;
 
     private Text bestText;
 
@@ -50,14 +50,10 @@ class LevelWindow : ORWindow
 
     /// <summary>
     /// All slot arrays are sized for the most slots, five. Entries for slots that are not built
-    /// stay null. The ranger position is worked out once, from viewport coordinates: x and y as
-    /// screen fractions, z as distance from the camera.
+    /// stay null.
     /// </summary>
     public LevelWindow()
     {
-        var defaultPos = new Vector3(0.7132077f, 0.3356579f, 8.572986f);
-        rangerPos = Camera.main.ViewportToWorldPoint(defaultPos);
-
         defaultImgObjects = new GameObject[5];
         slotImages = new Image[5];
         slotCountTexts = new Text[5];
@@ -74,6 +70,11 @@ class LevelWindow : ORWindow
     protected override void Awake()
     {
         base.Awake();
+
+        // The ranger position is worked out once, from viewport coordinates: x and y as screen
+        // fractions, z as distance from the camera.
+        var defaultPos = new Vector3(0.7132077f, 0.3356579f, 8.572986f);
+        rangerPos = Camera.main.ViewportToWorldPoint(defaultPos);
 
         var contentTransform = transform.Find("Content");
         missionText = contentTransform.Find("MissionPanel/MissionText").GetComponent<Text>();

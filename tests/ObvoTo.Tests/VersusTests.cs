@@ -65,7 +65,7 @@ public class VersusTests : LevelScene
         LoadingGate.waitGate = false; // statics: no load is under way in a fresh app, nor a return from a level
         NMainMenu.BackToLevel = false;
         EngineLoop.sceneLoading = Load;
-        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>(); // the starting scene's, for LevelWindow's constructor
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>(); // the starting scene's, for LevelWindow's Awake
         Window<ORMessageWindow>("MessageWindow", "MessageText");
         Window<ORWindow>("ChallengeWindow", "MessageText", "YesButton", "CancelButton");
         Window<ORWindow>("BluetoothWindow", "ServerButton", "ClientButton");
