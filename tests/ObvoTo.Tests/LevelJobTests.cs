@@ -49,6 +49,19 @@ public class LevelJobTests : LevelScene
         Assert.False(pause.IsVisible);
         Assert.Equal(1f, Time.timeScale);
 
+        // Chat switched off and on again keeps a timed line; a closed line stays closed.
+        GameObject chat = UIManager.GetChatManager().gameObject;
+        gm.PlayGUI.ShowChat(gm.Character, "Hi", 3f);
+        EngineLoop.Run(1);
+        GameManager.ShowComicBaloon(false);
+        EngineLoop.Run(1);
+        GameManager.ShowComicBaloon(true);
+        Assert.Contains(chat.GetComponentsInChildren<ObvoTo.UI.ChatBox>(true), b => b.Visible && b.Speaker == gm.Character);
+        gm.PlayGUI.CloseChat(gm.Character);
+        EngineLoop.Run(1);
+        GameManager.ShowComicBaloon(true);
+        Assert.DoesNotContain(chat.GetComponentsInChildren<ObvoTo.UI.ChatBox>(true), b => b.Visible && b.Speaker == gm.Character);
+
         Back();
         EngineLoop.Run(30);
         Assert.True(pause.IsVisible);

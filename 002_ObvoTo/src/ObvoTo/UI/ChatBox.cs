@@ -155,10 +155,10 @@ namespace ObvoTo.UI {
 		}
 		
 		/// <summary>
-		/// Clears the speaker and timer, so a pooled box is never matched to its old speaker or
-		/// kept alive by an old countdown.
+		/// Clears the speaker and timer when the box is destroyed, so it holds no reference to
+		/// its old speaker or countdown.
 		/// </summary>
-		private void OnDisable () {
+		private void OnDestroy () {
 		    Speaker = null;
 		    TimeLeft = 0f;
 		}

@@ -6,7 +6,7 @@ namespace ObvoTo.UI {
 	
 	/// <summary>
 	/// Pools chat boxes. Each shown box is run by its own coroutine and goes back to the pool when
-	/// its time runs out or it is hidden.
+	/// its time runs out or it is closed.
 	/// </summary>
 	public class ChatManager : MonoBehaviour {
 	
@@ -52,6 +52,8 @@ namespace ObvoTo.UI {
 		public void CloseChat (ISpeaker speaker) {
 			ChatBox chatBox = GetChatBox (speaker);
 			if (chatBox != null) {
+				chatBox.Speaker = null;
+				chatBox.TimeLeft = 0f;
 				chatBox.SetVisible (false);
 			}
 		}
@@ -67,6 +69,7 @@ namespace ObvoTo.UI {
 			if (chatBox != null) {
 				// A speaker keeps at most one box. Zeroing the time and hiding the box ends its
 				// coroutine, which returns it to the pool.
+				chatBox.Speaker = null;
 				chatBox.TimeLeft = 0f;
 				chatBox.SetVisible (false);
 			}
@@ -160,7 +163,8 @@ namespace ObvoTo.UI {
 				}
 				chatBox.SetVisible (false);
 			} else {
-				while (chatBox.Visible) yield return null;
+				// While chat is switched off, a box that still has its speaker waits, hidden.
+				while (chatBox.Visible || (!showChat && chatBox.Speaker != null)) yield return null;
 			}
 			
 			// The coroutine holds its own list node, so removal needs no search.
