@@ -11,11 +11,15 @@ namespace ObvoTo.UI {
 		
 		private bool pressed;
 		
+		private IEnumerator routine;
+		
 		public void OnPointerDown (PointerEventData data) {
 			// A second press while held does not start another loop.
 			if (!pressed) {
 				pressed = true;
-				StartCoroutine (FireOnClick ());
+				if (routine != null) StopCoroutine (routine);
+				routine = FireOnClick ();
+				StartCoroutine (routine);
 			}
 		}
 		
@@ -39,6 +43,10 @@ namespace ObvoTo.UI {
 					yield return null;
 				}
 			} while(pressed);
+		}
+
+		private void OnDisable () {
+			pressed = false;
 		}
 
 		private void OnDestroy () {
