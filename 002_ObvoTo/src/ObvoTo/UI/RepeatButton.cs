@@ -26,6 +26,8 @@ namespace ObvoTo.UI {
 		/// </summary>
 		private int pointerId = -1;
 		
+		private IEnumerator fireRoutine;
+		
 		private void Awake () {
 			button = GetComponent<Button> ();
 		}
@@ -35,7 +37,11 @@ namespace ObvoTo.UI {
 				pressed = true;
 				enter = true;
 				pointerId = data.pointerId;
-				StartCoroutine (FireOnClick ());
+				if (fireRoutine != null) {
+					StopCoroutine (fireRoutine);
+				}
+				fireRoutine = FireOnClick ();
+				StartCoroutine (fireRoutine);
 			}
 		}
 		
