@@ -386,7 +386,11 @@ namespace ObvoTo.UI {
 			if (snapping) {
 				snapping = false;
 				Vector2 grid = contentTransform.anchoredPosition;
-				grid.x = -(currGrid * GridSize);
+				if (Horizontal) {
+					grid.x = -(currGrid * GridSize);
+				} else {
+					grid.y = currGrid * GridSize;
+				}
 				contentTransform.anchoredPosition = grid;
 			}
 		}
