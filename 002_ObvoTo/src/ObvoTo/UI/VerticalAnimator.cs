@@ -30,6 +30,7 @@ namespace ObvoTo.UI {
 
         bool delayedStart, overlay = true, bounce = true;
         bool animating;
+        IEnumerator exitRoutine;
         RectTransform[] rTransforms;
         float[] yTransforms;
         Vector2[] pos;
@@ -164,17 +165,28 @@ namespace ObvoTo.UI {
         public void Enter() {
             if (!gameObject.activeSelf)
                 gameObject.SetActive(true);
+            if (rTransforms != null)
+                foreach (RectTransform rt in rTransforms)
+                    if (!rt.gameObject.activeSelf)
+                        rt.gameObject.SetActive(true);
+            if (exitRoutine != null)
+                StopCoroutine(exitRoutine);
+            exitRoutine = null;
             StartCoroutine(CEnter());
         }
         
         public void Exit() {
-            if (gameObject.activeSelf) // Kalau aktif baru exit
-                StartCoroutine(CExit(true));
+            if (gameObject.activeSelf) { // Kalau aktif baru exit
+                exitRoutine = CExit(true);
+                StartCoroutine(exitRoutine);
+            }
         }
         
         public void ExitNoDisable() {
-            if (gameObject.activeSelf) // Kalau aktif baru exit
-                StartCoroutine(CExit(false));
+            if (gameObject.activeSelf) { // Kalau aktif baru exit
+                exitRoutine = CExit(false);
+                StartCoroutine(exitRoutine);
+            }
         }
         
         IEnumerator CEnter() {
