@@ -26,7 +26,7 @@ public class RangerDefendState : State<OwnRanger>
             anim.Play("Defend");
             prepTime = 0;
         }
-        else if (!isStarted)
+        else
         {
             anim.CrossFade("StartDefend");
             anim.CrossFadeQueued("Defend");
