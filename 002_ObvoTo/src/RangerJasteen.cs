@@ -105,7 +105,7 @@ public class RangerJasteen : OwnRanger, IWarper {
 		normalCombos[i] = new KnockbackCombo("Combo" + i, normalStatus.attack * 2, 5, 0,
 		                                     normalColliders[i],
 		                                     normalDelays[i],
-		                                     100f,
+		                                     normalDurations[i],
 		                                     "combo sound3"
 		                                     );
 
