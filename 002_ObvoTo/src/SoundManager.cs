@@ -879,6 +879,10 @@ internal sealed class SoundManager : MonoBehaviour
 			{
 				sfxAudios[i].Stop();
 			}
+			if (sfxAudios[i] != null && i >= LOOP_SFXCHANNEL_START && i <= LOOP_SFXCHANNEL_END)
+			{
+				sfxAudios[i].clip = null;
+			}
 		}
 
 		// External SFX audios
@@ -905,7 +909,7 @@ internal sealed class SoundManager : MonoBehaviour
 		for (int i = LOOP_SFXCHANNEL_START; i <= LOOP_SFXCHANNEL_END; i++)
 		{
 			var sfxAudio = sfxAudios[i];
-			if (sfxAudio != null && sfxAudio.isPlaying)
+			if (sfxAudio != null)
 			{
 				sfxAudio.Stop();
 				// The clip is cleared because ResumeSFXLoop restarts every loop channel that still
