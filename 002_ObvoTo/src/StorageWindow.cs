@@ -291,6 +291,7 @@ internal class StorageWindow : ORWindow
             }
 
             scroller.UpdateContentSize();
+            scroller.ResetScroll();
         }
         else
         {
