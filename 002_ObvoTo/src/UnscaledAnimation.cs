@@ -12,6 +12,7 @@ public class UnscaledAnimation : MonoBehaviour
 	Animation anim;
 	float time;
 	bool isRunning;
+	IEnumerator playRoutine;
 
 	#endregion
 	#region MonoBehaviour
@@ -27,9 +28,14 @@ public class UnscaledAnimation : MonoBehaviour
 	public void Play(string name)
 	{
 		Stop();
+		if (playRoutine != null)
+		{
+			StopCoroutine(playRoutine);
+		}
 		time = 0;
 		isRunning = true;
-		StartCoroutine(CPlay(name));
+		playRoutine = CPlay(name);
+		StartCoroutine(playRoutine);
 	}
 
 	public void Stop()
