@@ -56,6 +56,7 @@ public class UnscaledParticleSystem : MonoBehaviour
 			time = 0;
 		}
 		isRunning = true;
+		StopAllCoroutines();
 		StartCoroutine(CPlay());
 	}
 	
@@ -63,6 +64,7 @@ public class UnscaledParticleSystem : MonoBehaviour
 	{
 		StopAllCoroutines();
 		isRunning = false;
+		isPlaying = false;
 		particleSys.Stop();
 		particleSys.Clear();
 	}
