@@ -596,7 +596,14 @@ internal class VersusGameplay : Gameplay
 		if( msgCorrupted)
 		{
 			// If message is corrupted then just add message in front of it and return...
-			msg = corruptedMessage + msg;
+			string prefix = corruptedMessage;
+			corruptedMessage = null;
+			msgCorrupted = false;
+			OnConnectionMessage(prefix + msg);
+			if( !msgCorrupted)
+				return;
+			// The joined text still did not parse, so the old fragment is dropped and the new
+			// message is parsed on its own.
 			corruptedMessage = null;
 			msgCorrupted = false;
 		}

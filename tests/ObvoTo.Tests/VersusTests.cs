@@ -219,6 +219,7 @@ public class VersusTests : LevelScene
     Transform Win()
     {
         Transform opponent = Fight();
+        toGame.WriteLine("1#0;0"); // a part whose rest never comes
         toGame.WriteLine("1#0;0;9|0;0;0|0;0;-1");
         RunUntil(() => opponent.position != new Vector3(0, 0, 10));
         Assert.Equal(new Vector3(0, 0, 9), opponent.position);
