@@ -231,8 +231,9 @@ internal class VictoryWindow : ORWindow, IPointerDownHandler
             SetTotalScore(totalScore + score);
         }
 
-        // When skipped by a tap, the final values are shown at once.
-        if (!counting)
+        // When skipped by a tap, or when there is nothing to count, the final values are shown at
+        // once.
+        if (!counting || time <= 0)
         {
             SetText(countText, targetCount);
             SetText(scoreText, targetScore);

@@ -80,6 +80,10 @@ public class LevelJobTests : LevelScene
         Transform next = null;
         EngineLoop.Run(1500, () => (next = Object.FindObjectOfType<VictoryWindow>()?.transform.Find("Content/ContinueButton")) != null
             && next.gameObject.activeInHierarchy);
+        // No damage taken: a count of 0 still shows its full score once the counting ends.
+        Transform content = next.parent;
+        EngineLoop.Run(300, () => Text(content, "Rank/Text") != "" && next.gameObject.activeInHierarchy);
+        Assert.Equal(("0", "100"), (Text(content, "DamageReceived/ValueText"), Text(content, "DamageReceived/ScoreText")));
         next.GetComponent<Button>().onClick.Invoke();
         EngineLoop.Run(300, () => loaded != null);
         Assert.Equal("MainMenu", loaded);
