@@ -198,6 +198,7 @@ internal class WeaponCollectible : Collectible, ITrackable {
 		groundCollider.SetActive(false);
 		// The ground collider stays off while the weapon rises, from an upward force of 300 to
 		// 400, and comes back once vertical velocity stops being positive.
+		yield return new WaitForFixedUpdate();
 		while(rigid.velocity.y > 0.0f) {
 			yield return new WaitForFixedUpdate();
 		}
