@@ -85,7 +85,7 @@ public class BossDeepSea : EnemyBoss
         AnimationState pushAnim = enemyAnimation["Push"];
         enemyAnimation.Play("Push");
 
-        while (pushAnim.time < pushAnim.length) yield return null;
+        while (enemyAnimation.IsPlaying("Push") && pushAnim.time < pushAnim.length) yield return null;
 
         Turbinos.Speed = 4f;
         enemyAnimation.Play("HoldPush");

@@ -283,7 +283,7 @@ public class BossDeepSea2 : EnemyBoss{
 		AnimationState pushAnim = enemyAnimation["Push"];
 		enemyAnimation.Play("Push");
 		// Waits for the whole Push clip before holding the vacuum.
-		while (pushAnim.time < pushAnim.length) {
+		while (enemyAnimation.IsPlaying("Push") && pushAnim.time < pushAnim.length) {
 			yield return null;
 		}
 

@@ -235,7 +235,7 @@ public class BossJungle : EnemyBoss {
 		Stomp (0);
 		this.dustwaveFX.Play ();
 		
-		while(spawnState.time < spawnState.length)
+		while(enemyAnimation.IsPlaying("Spawn") && spawnState.time < spawnState.length)
 		{
 			yield return null;
 		}

@@ -326,7 +326,7 @@ public class BossJungle2 : EnemyBoss {
 		}
 		Stomp(0);
 		dustwaveFX.Play();
-		while(spawnState.time < spawnState.length) {
+		while(enemyAnimation.IsPlaying("Spawn") && spawnState.time < spawnState.length) {
 			yield return null;
 		}
 	}

@@ -23,7 +23,7 @@ public class SlaveSpawnJumpState : State<Enemy>
 		AnimationState spawn = enemy.EnemyAnimation["Spawn"];
 		// Slides toward negative z at the stat speed for the length of the Spawn clip, then
 		// wanders.
-		if (spawn.time < spawn.length)
+		if (enemy.EnemyAnimation.IsPlaying("Spawn") && spawn.time < spawn.length)
 		{
 			Vector3 pos = enemy.Position;
 			pos.z -= enemy.Stat.speed * Time.deltaTime;
