@@ -35,10 +35,9 @@ internal class ChangeRangerWindow : ORWindow
     private RangerType buyRangerType;
     /// <summary>
     /// List slot c places its model at defaultPos[c], so there are four slots. The positions are
-    /// converted once, at a fixed depth, from the main camera's pose when the window is
-    /// constructed.
+    /// converted once, at a fixed depth, from the main camera's pose when the window wakes.
     /// </summary>
-    private readonly Vector3[] defaultPos;
+    private Vector3[] defaultPos;
     /// <summary>
     /// Static so CrystalCost can be read without an instance. It holds the crystal price of the
     /// pending change, or 0 for a free change.
@@ -64,18 +63,6 @@ internal class ChangeRangerWindow : ORWindow
 
     /* Functions */
 
-    public ChangeRangerWindow()
-    {
-        UnityEngine.Camera camera = UnityEngine.Camera.main;
-        defaultPos = new[]
-        {
-            camera.ViewportToWorldPoint(new Vector3(0.2290566f, 0.3796721f, 9.557055f)),
-            camera.ViewportToWorldPoint(new Vector3(0.4123418f, 0.3796721f, 9.557055f)),
-            camera.ViewportToWorldPoint(new Vector3(0.5956271f, 0.3796721f, 9.557055f)),
-            camera.ViewportToWorldPoint(new Vector3(0.7709434f, 0.3796721f, 9.557055f))
-        };
-    }
-
     public RangerType SelectedRanger
     {
         get;
@@ -100,6 +87,14 @@ internal class ChangeRangerWindow : ORWindow
     protected override void Awake()
     {
         base.Awake();
+        UnityEngine.Camera camera = UnityEngine.Camera.main;
+        defaultPos = new[]
+        {
+            camera.ViewportToWorldPoint(new Vector3(0.2290566f, 0.3796721f, 9.557055f)),
+            camera.ViewportToWorldPoint(new Vector3(0.4123418f, 0.3796721f, 9.557055f)),
+            camera.ViewportToWorldPoint(new Vector3(0.5956271f, 0.3796721f, 9.557055f)),
+            camera.ViewportToWorldPoint(new Vector3(0.7709434f, 0.3796721f, 9.557055f))
+        };
 
         // Cache necessary components in select listitems
         var selectList  = GetContentTransform();
