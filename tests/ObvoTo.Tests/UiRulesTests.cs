@@ -36,6 +36,26 @@ public class UiRulesTests : EngineTest
         int held = presses;
         EngineLoop.Run(60);
         Assert.Equal(held, presses);
+
+        // Released and pressed again within the delay, it repeats in one loop, not two.
+        presses = 0;
+        button.OnPointerDown(press);
+        button.OnPointerUp(press);
+        EngineLoop.Run(3);
+        button.OnPointerDown(press);
+        EngineLoop.Run(30);
+        button.OnPointerUp(press);
+        Assert.Equal(3, presses);
+
+        // The gun joystick's adapter, hidden while held (a weapon swap), fires again on the next press.
+        var adapter = new GameObject("Adapter").AddComponent<RepeatAdapter>();
+        int fired = 0;
+        adapter.Pressed += () => fired++;
+        adapter.OnPointerDown(press);
+        adapter.gameObject.SetActive(false);
+        adapter.gameObject.SetActive(true);
+        adapter.OnPointerDown(press);
+        Assert.Equal(2, fired);
     }
 
     [Fact]
