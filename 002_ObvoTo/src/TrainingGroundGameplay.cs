@@ -56,10 +56,10 @@ internal class TrainingGroundGameplay : Gameplay
 			yield return StartCoroutine(ShowChatAndWait("Try to 10 boredoms and get Strawberry as reward"));
 			// The farewell chat lasts exactly as long as the jump animation so both end together
 			// before the guide is hidden.
-			float num = ((Component)ovo).animation["HappyJump"].length;
-			ShowOvoChat("Good luck", num);
-			((Component)ovo).animation.CrossFade("HappyJump");
-			yield return new WaitForSeconds(num);
+			float jumpLength = ovo.animation["HappyJump"].length;
+			ShowOvoChat("Good luck", jumpLength);
+			ovo.animation.CrossFade("HappyJump");
+			yield return new WaitForSeconds(jumpLength);
 			ovoObj.SetActive(false);
 			PersonalManager.Instance.TutorialTrainingGround = true;
 		}
@@ -91,41 +91,41 @@ internal class TrainingGroundGameplay : Gameplay
 
 	private void SpawnBoredom()
 	{
-		// num is 2..4 enemies per wave (Random.Range excludes the int upper bound); num2 is
-		// 2..num, so num - num2 is never negative. Example: num 4, num2 3 gives 3 of one type and
-		// 1 of the other.
-		int num = Random.Range(2, 5);
-		int num2 = Random.Range(2, num + 1);
-		int num3 = Random.Range(0, 100);
-		GameLevel.WaveEnemy[] array = null;
-		// Rare single-enemy waves only appear after more than 100 defeats; num3 in 0..99 gives a
+		// enemyCount is 2..4 enemies per wave (Random.Range excludes the int upper bound);
+		// firstCount is 2..enemyCount, so enemyCount - firstCount is never negative. Example:
+		// enemyCount 4, firstCount 3 gives 3 of one type and 1 of the other.
+		int enemyCount = Random.Range(2, 5);
+		int firstCount = Random.Range(2, enemyCount + 1);
+		int roll = Random.Range(0, 100);
+		GameLevel.WaveEnemy[] waveEnemies = null;
+		// Rare single-enemy waves only appear after more than 100 defeats; roll in 0..99 gives a
 		// 10% chance, split 5/2/2/1 across the four types.
-		if (num3 < 10 && KillCount > 100)
+		if (roll < 10 && KillCount > 100)
 		{
-			if (num3 < 5)
+			if (roll < 5)
 			{
-				array = new GameLevel.WaveEnemy[1]
+				waveEnemies = new GameLevel.WaveEnemy[1]
 				{
 					new GameLevel.WaveEnemy(30, 1)
 				};
 			}
-			else if (num3 < 7)
+			else if (roll < 7)
 			{
-				array = new GameLevel.WaveEnemy[1]
+				waveEnemies = new GameLevel.WaveEnemy[1]
 				{
 					new GameLevel.WaveEnemy(33, 1)
 				};
 			}
-			else if (num3 < 9)
+			else if (roll < 9)
 			{
-				array = new GameLevel.WaveEnemy[1]
+				waveEnemies = new GameLevel.WaveEnemy[1]
 				{
 					new GameLevel.WaveEnemy(32, 1)
 				};
 			}
 			else
 			{
-				array = new GameLevel.WaveEnemy[1]
+				waveEnemies = new GameLevel.WaveEnemy[1]
 				{
 					new GameLevel.WaveEnemy(31, 1)
 				};
@@ -133,158 +133,158 @@ internal class TrainingGroundGameplay : Gameplay
 		}
 		else if (KillCount < 25)
 		{
-			array = new GameLevel.WaveEnemy[2]
+			waveEnemies = new GameLevel.WaveEnemy[2]
 			{
-				new GameLevel.WaveEnemy(0, num2),
-				new GameLevel.WaveEnemy(1, num - num2)
+				new GameLevel.WaveEnemy(0, firstCount),
+				new GameLevel.WaveEnemy(1, enemyCount - firstCount)
 			};
 		}
 		else if (KillCount < 50)
 		{
-			array = new GameLevel.WaveEnemy[2]
+			waveEnemies = new GameLevel.WaveEnemy[2]
 			{
-				new GameLevel.WaveEnemy(2, num2),
-				new GameLevel.WaveEnemy(3, num - num2)
+				new GameLevel.WaveEnemy(2, firstCount),
+				new GameLevel.WaveEnemy(3, enemyCount - firstCount)
 			};
 		}
 		else if (KillCount < 100)
 		{
 			if (PersonalManager.Instance.GetLastUnlockedStage() == StageType.Canyon)
 			{
-				array = new GameLevel.WaveEnemy[2]
+				waveEnemies = new GameLevel.WaveEnemy[2]
 				{
-					new GameLevel.WaveEnemy(4, num2),
-					new GameLevel.WaveEnemy(7, num - num2)
+					new GameLevel.WaveEnemy(4, firstCount),
+					new GameLevel.WaveEnemy(7, enemyCount - firstCount)
 				};
 			}
 			else
 			{
-				array = new GameLevel.WaveEnemy[1]
+				waveEnemies = new GameLevel.WaveEnemy[1]
 				{
-					new GameLevel.WaveEnemy(4, num)
+					new GameLevel.WaveEnemy(4, enemyCount)
 				};
 			}
 		}
 		else if (KillCount < 200)
 		{
-			// Since num never exceeds 4, this branch is always taken and the else branches below
-			// do not run; 5 - num then adds 1 to 3 extra enemies.
-			if (num < 5)
+			// Since enemyCount never exceeds 4, this branch is always taken and the else branches
+			// below do not run; 5 - enemyCount then adds 1 to 3 extra enemies.
+			if (enemyCount < 5)
 			{
 				if (PersonalManager.Instance.GetLastUnlockedStage() == StageType.Canyon)
 				{
-					array = new GameLevel.WaveEnemy[3]
+					waveEnemies = new GameLevel.WaveEnemy[3]
 					{
-						new GameLevel.WaveEnemy(5, num2),
-						new GameLevel.WaveEnemy(7, num - num2),
-						new GameLevel.WaveEnemy(3, 5 - num)
+						new GameLevel.WaveEnemy(5, firstCount),
+						new GameLevel.WaveEnemy(7, enemyCount - firstCount),
+						new GameLevel.WaveEnemy(3, 5 - enemyCount)
 					};
 				}
 				else
 				{
-					array = new GameLevel.WaveEnemy[2]
+					waveEnemies = new GameLevel.WaveEnemy[2]
 					{
-						new GameLevel.WaveEnemy(5, num2),
-						new GameLevel.WaveEnemy(3, 5 - num)
+						new GameLevel.WaveEnemy(5, firstCount),
+						new GameLevel.WaveEnemy(3, 5 - enemyCount)
 					};
 				}
 			}
 			else if (PersonalManager.Instance.GetLastUnlockedStage() == StageType.Canyon)
 			{
-				array = new GameLevel.WaveEnemy[2]
+				waveEnemies = new GameLevel.WaveEnemy[2]
 				{
-					new GameLevel.WaveEnemy(7, num2),
-					new GameLevel.WaveEnemy(5, num - num2)
+					new GameLevel.WaveEnemy(7, firstCount),
+					new GameLevel.WaveEnemy(5, enemyCount - firstCount)
 				};
 			}
 			else
 			{
-				array = new GameLevel.WaveEnemy[2]
+				waveEnemies = new GameLevel.WaveEnemy[2]
 				{
-					new GameLevel.WaveEnemy(4, num2),
-					new GameLevel.WaveEnemy(5, num - num2)
+					new GameLevel.WaveEnemy(4, firstCount),
+					new GameLevel.WaveEnemy(5, enemyCount - firstCount)
 				};
 			}
 		}
 		else if (KillCount < 350)
 		{
-			if (num < 5)
+			if (enemyCount < 5)
 			{
 				if (PersonalManager.Instance.GetLastUnlockedStage() == StageType.Canyon)
 				{
-					array = new GameLevel.WaveEnemy[3]
+					waveEnemies = new GameLevel.WaveEnemy[3]
 					{
-						new GameLevel.WaveEnemy(7, num2),
-						new GameLevel.WaveEnemy(8, num - num2),
-						new GameLevel.WaveEnemy(2, 5 - num)
+						new GameLevel.WaveEnemy(7, firstCount),
+						new GameLevel.WaveEnemy(8, enemyCount - firstCount),
+						new GameLevel.WaveEnemy(2, 5 - enemyCount)
 					};
 				}
 				else
 				{
-					array = new GameLevel.WaveEnemy[3]
+					waveEnemies = new GameLevel.WaveEnemy[3]
 					{
-						new GameLevel.WaveEnemy(4, num2),
-						new GameLevel.WaveEnemy(3, num - num2),
-						new GameLevel.WaveEnemy(2, 5 - num)
+						new GameLevel.WaveEnemy(4, firstCount),
+						new GameLevel.WaveEnemy(3, enemyCount - firstCount),
+						new GameLevel.WaveEnemy(2, 5 - enemyCount)
 					};
 				}
 			}
 			else if (PersonalManager.Instance.GetLastUnlockedStage() == StageType.Canyon)
 			{
-				array = new GameLevel.WaveEnemy[2]
+				waveEnemies = new GameLevel.WaveEnemy[2]
 				{
-					new GameLevel.WaveEnemy(9, num2),
-					new GameLevel.WaveEnemy(4, num - num2)
+					new GameLevel.WaveEnemy(9, firstCount),
+					new GameLevel.WaveEnemy(4, enemyCount - firstCount)
 				};
 			}
 			else
 			{
-				array = new GameLevel.WaveEnemy[2]
+				waveEnemies = new GameLevel.WaveEnemy[2]
 				{
-					new GameLevel.WaveEnemy(5, num2),
-					new GameLevel.WaveEnemy(4, num - num2)
+					new GameLevel.WaveEnemy(5, firstCount),
+					new GameLevel.WaveEnemy(4, enemyCount - firstCount)
 				};
 			}
 		}
-		else if (num < 5)
+		else if (enemyCount < 5)
 		{
 			if (PersonalManager.Instance.GetLastUnlockedStage() == StageType.Canyon)
 			{
-				array = new GameLevel.WaveEnemy[3]
+				waveEnemies = new GameLevel.WaveEnemy[3]
 				{
-					new GameLevel.WaveEnemy(4, num2),
-					new GameLevel.WaveEnemy(9, num - num2),
-					new GameLevel.WaveEnemy(2, 5 - num)
+					new GameLevel.WaveEnemy(4, firstCount),
+					new GameLevel.WaveEnemy(9, enemyCount - firstCount),
+					new GameLevel.WaveEnemy(2, 5 - enemyCount)
 				};
 			}
 			else
 			{
-				array = new GameLevel.WaveEnemy[2]
+				waveEnemies = new GameLevel.WaveEnemy[2]
 				{
-					new GameLevel.WaveEnemy(4, num2),
-					new GameLevel.WaveEnemy(5, 5 - num)
+					new GameLevel.WaveEnemy(4, firstCount),
+					new GameLevel.WaveEnemy(5, 5 - enemyCount)
 				};
 			}
 		}
 		else if (PersonalManager.Instance.GetLastUnlockedStage() == StageType.Canyon)
 		{
-			array = new GameLevel.WaveEnemy[2]
+			waveEnemies = new GameLevel.WaveEnemy[2]
 			{
-				new GameLevel.WaveEnemy(5, num2),
-				new GameLevel.WaveEnemy(9, num - num2)
+				new GameLevel.WaveEnemy(5, firstCount),
+				new GameLevel.WaveEnemy(9, enemyCount - firstCount)
 			};
 		}
 		else
 		{
-			array = new GameLevel.WaveEnemy[2]
+			waveEnemies = new GameLevel.WaveEnemy[2]
 			{
-				new GameLevel.WaveEnemy(5, num2),
-				new GameLevel.WaveEnemy(4, num - num2)
+				new GameLevel.WaveEnemy(5, firstCount),
+				new GameLevel.WaveEnemy(4, enemyCount - firstCount)
 			};
 		}
-		if (array != null)
+		if (waveEnemies != null)
 		{
-			SpawnWaveEnemy(array);
+			SpawnWaveEnemy(waveEnemies);
 		}
 	}
 
@@ -301,7 +301,7 @@ internal class TrainingGroundGameplay : Gameplay
 			{
 				enemy.StopAllCoroutines();
 				enemy.GetFSM().ChangeState(EnemyBusyState.Instance);
-				((Behaviour)enemy).enabled = false;
+				enemy.enabled = false;
 				enemy.Invincible = true;
 			}
 		}
@@ -311,7 +311,7 @@ internal class TrainingGroundGameplay : Gameplay
 	{
 		// Only the active ranger ending the run matters; stopping all manager coroutines halts
 		// spawning and chat before the finish sequence.
-		if ((Object)r == (Object)activeRanger)
+		if (r == activeRanger)
 		{
 			gameManager.StopAllCoroutines();
 			gameManager.StartCoroutine(TrainingGroundFinish());
@@ -359,7 +359,7 @@ internal class TrainingGroundGameplay : Gameplay
 	private void SpawnOvo()
 	{
 		// The guide is created once and reused; on later calls it is only reactivated.
-		if ((Object)ovoObj == (Object)null)
+		if (ovoObj == null)
 		{
 			ovoObj = (GameObject)Object.Instantiate(Resources.Load("Prefabs/OVO"));
 			ovoObj.transform.Rotate(new Vector3(0f, 180f, 0f));
