@@ -30,7 +30,7 @@ internal class SquadRoom : ORMenu
 		Transform content = root.Find("LayerBack/Content");
 		this.henshinButton = content.Find("HenshinButton").GetComponent<Button>();
 		this.henshinButton.onClick.AddListener(new UnityAction(this.OnHenshin));
-		this.henshinIcon = ((Component)this.henshinButton).transform.Find("Icon").GetComponent<Image>();
+		this.henshinIcon = this.henshinButton.transform.Find("Icon").GetComponent<Image>();
 		this.transformSprite = this.henshinIcon.sprite;
 		this.deformSprite = UIManager.LoadUISprite("Menu/Gameplay/bp_Deform_52px");
 		this.nameImage = content.Find("NameLevelPanel/NameImage").GetComponent<Image>();
@@ -222,7 +222,7 @@ internal class SquadRoom : ORMenu
 
 	private IEnumerator CWaitHenshin()
 	{
-		GameObject buttonObj = ((Component)this.henshinButton).gameObject;
+		GameObject buttonObj = this.henshinButton.gameObject;
 		// The button is hidden so the transformation cannot be triggered again while it plays.
 		buttonObj.SetActive(false);
 		// The loop also ends if the ranger is deactivated by switching away, so the button never
@@ -335,11 +335,11 @@ internal class SquadRoom : ORMenu
 		if ((int)this.gunType < 4)
 		{
 			this.UpdateNextGun();
-			((Component)this.upgradeGunButton).gameObject.SetActive(true);
+			this.upgradeGunButton.gameObject.SetActive(true);
 		}
 		else
 		{
-			((Component)this.upgradeGunButton).gameObject.SetActive(false);
+			this.upgradeGunButton.gameObject.SetActive(false);
 		}
 	}
 
@@ -381,7 +381,7 @@ internal class SquadRoom : ORMenu
 
 	private void ShowNextGun(bool show)
 	{
-		((Component)this.nextGunTransform).gameObject.SetActive(show);
+		this.nextGunTransform.gameObject.SetActive(show);
 	}
 
 	private static GameObject CreateGun(GunType gType, string suffix = "")
@@ -439,8 +439,8 @@ internal class SquadRoom : ORMenu
 
 	private IEnumerator CShowUpgradeGunWindow()
 	{
-		Window window = ((Component)this.upgradeGunWindow).GetComponent<Window>();
-		GameObject content = ((Component)window.GetContentTransform()).gameObject;
+		Window window = this.upgradeGunWindow.GetComponent<Window>();
+		GameObject content = window.GetContentTransform().gameObject;
 		// The 3D preview waits until the window content is active, so it never appears before the
 		// window.
 		while (!content.activeSelf)
