@@ -99,7 +99,7 @@ public class UnscaledParticleSystem : MonoBehaviour
 			{
 				time += Time.unscaledDeltaTime;
 				var t = time / particleSys.duration; // inter t from 0 to 1
-				var currTime = Mathf.Lerp(0, time, t); // interpolate
+				var currTime = Mathf.Lerp(0, particleSys.duration, t); // interpolate
 				particleSys.Simulate(currTime, true);
 				
 				if (particleSys.time >= particleSys.duration)
